@@ -1,3 +1,4 @@
+using BaseFramework;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -69,7 +69,7 @@ public class PrefabMgr
 	/// <summary>
 	/// Counts every add, but the first LoaderBytesVO stored for a path is kept.
 	/// </summary>
-	public static void AddRes(string pathName, LoaderBytesVO loaderBytesVO)
+	public static void AddRes(string pathName, LoaderBytesVO loaderBytesVO = null)
 	{
 		if (!ResMap.ContainsKey(pathName))
 		{

@@ -1,5 +1,4 @@
 using BaseFramework;
-using HotScript;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,3 +1,4 @@
+using BaseFramework;
 using FairyGUI;
 using System;
 using System.Collections.Generic;

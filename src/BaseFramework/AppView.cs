@@ -242,7 +242,7 @@ namespace BaseFramework {
         }
         public AssetBundle LuaLoadAssetBundle(string bundle, bool isLoadAsFairyGUI = false)
         {
-            AssetBundle ab = ResManager.LoadAssetBundle(bundle);
+            AssetBundle ab = AppFacade.Instance.GetManager<ResourceManager>("ResourceManager").LoadAssetBundle(bundle);
             if (isLoadAsFairyGUI)
             {
                 UIPackage.AddPackage(ab);
@@ -255,7 +255,7 @@ namespace BaseFramework {
         /// </summary>
         public AssetBundle LuaLoadFairyBundle(string bundle, bool unloadBundleAfterLoaded = true)
         {
-            AssetBundle ab = ResManager.LoadAssetBundle(bundle);
+            AssetBundle ab = AppFacade.Instance.GetManager<ResourceManager>("ResourceManager").LoadAssetBundle(bundle);
             UIPackage.AddPackage(ab);
             return ab;
         }

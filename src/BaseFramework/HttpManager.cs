@@ -27,8 +27,8 @@ namespace BaseFramework
         /// </summary>
         public void HttpDownload(string url, string cmd, Action<string, string> callback, float timeout = 10)
         {
-            string md5 = BaseUtil.md5(url);
-            string diskPath = BaseUtil.DataPath + md5;
+            string md5 = Util.md5(url);
+            string diskPath = Util.DataPath + md5;
             if (File.Exists(diskPath))
             {
                 // The reply copies the server JSON shape {"data":{"file":path},"success":true}, so

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace BaseFramework
+{
+    public class Manager : MonoBehaviour
+    {
+    }
+}

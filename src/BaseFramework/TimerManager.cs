@@ -1,0 +1,6 @@
+namespace BaseFramework
+{
+    public class TimerManager : Manager
+    {
+    }
+}
