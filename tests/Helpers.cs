@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 
@@ -49,4 +52,47 @@ static class TestEnv
         public bool Has(string part) { lock (Lines) return Lines.Exists(l => l.Contains(part)); }
         public void Dispose() { Application.logMessageReceived -= OnLog; }
     }
+}
+
+/// <summary>The server stand-in (stubs/Server) on free loopback ports, stopped on Dispose.</summary>
+sealed class ServerProcess : IDisposable
+{
+    public readonly int HttpPort, TcpPort;
+    Process process;
+
+    public ServerProcess(string args = "", int httpPort = 0, int tcpPort = 0)
+    {
+        HttpPort = httpPort == 0 ? FreePort() : httpPort;
+        TcpPort = tcpPort == 0 ? FreePort() : tcpPort;
+        Start(args);
+    }
+
+    public static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    public void Start(string args = "")
+    {
+        string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/Server/bin/Debug/net48/Server.exe"));
+        var info = new ProcessStartInfo("mono", "\"" + exe + "\" http=" + HttpPort + " tcp=" + TcpPort + " " + args) { UseShellExecute = false, RedirectStandardOutput = true };
+        process = Process.Start(info);
+        string line = process.StandardOutput.ReadLine();
+        if (line == null || !line.StartsWith("Listening")) throw new Exception("server stand-in did not start: " + line);
+        new Thread(() => { while (process.StandardOutput.ReadLine() != null) { } }) { IsBackground = true }.Start();
+    }
+
+    public void Stop()
+    {
+        if (process == null) return;
+        process.Kill();
+        process.WaitForExit();
+        process = null;
+    }
+
+    public void Dispose() { Stop(); }
 }

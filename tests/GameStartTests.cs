@@ -1,0 +1,63 @@
+using BaseFramework;
+using FairyGUI;
+using UnityEngine;
+using Xunit;
+
+public class GameStartTests
+{
+    /// <summary>The game scene: "GameManager" with EnterGame, as host/ builds it.</summary>
+    static EnterGame NewGame(int webPort)
+    {
+        var go = new GameObject("GameManager");
+        EnterGame enter = go.AddComponent<EnterGame>();
+        enter.webIP = "127.0.0.1";
+        enter.webPort = webPort;
+        enter.isHttps = false;
+        enter.IsExceptionLog = true;
+        return enter;
+    }
+
+    [Fact]
+    public void StartsAfterTheVersionCheckAndRetriesAFailedOne()
+    {
+        TestEnv.Reset();
+        int port = ServerProcess.FreePort();
+        using (var log = new TestEnv.Log())
+        {
+            EnterGame enter = NewGame(port);
+            Assert.True(TestEnv.Until(() => log.Has("请求出错了")));
+            TestEnv.Frames(1);
+            GComponent failure = StaticLoadingResWin.instance.contentPane.GetChild("updateFailureWindow").asCom;
+            Assert.True(failure.visible);
+            Assert.False(log.Has("启动lua"));
+
+            using (new ServerProcess("", port))
+            {
+                failure.GetChild("btn_fail_sure").onClick.Call();
+                Assert.True(TestEnv.Until(() => log.Has("启动lua")));
+            }
+            Assert.False(failure.visible);
+            Assert.True(log.Has("LUA: main awake"));
+            Assert.Null(UIPackage.GetByName("LoadingShowLogo"));
+            Assert.True(HttpManager.mgr != null && enter.GetComponent<SoundManager>() != null && enter.GetComponent<AppView>().isInit);
+
+            Debug.LogError("boom");
+            Assert.True(log.Has("LUA: main onMessage Exception logtype_Error|logString_boom|stackTrace"));
+            AppFacade.Instance.SendMessageCommand("ResourcesLoaded");
+            Assert.True(log.Has("加载完成,进入Lua生命周期"));
+
+            Screen.width = 1600;
+            TestEnv.Frames(1);
+            Assert.Equal(new[] { 1f, 1f, 160f }, new[] { GRoot.inst.scaleX, GRoot.inst.scaleY, GRoot.inst.x });
+            Screen.width = 1300;
+            TestEnv.Frames(1);
+            Assert.Equal(new[] { 1300f / 1280, 1f, 0f }, new[] { GRoot.inst.scaleX, GRoot.inst.scaleY, GRoot.inst.x });
+            Screen.width = 1280;
+
+            EngineLoop.Quit();
+            Assert.True(log.Has("LUA: main OnApplicationQuit after"));
+            Object.Destroy(enter.gameObject);
+            TestEnv.Frames(1);
+        }
+    }
+}
