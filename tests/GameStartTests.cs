@@ -5,18 +5,6 @@ using Xunit;
 
 public class GameStartTests
 {
-    /// <summary>The game scene: "GameManager" with EnterGame, as host/ builds it.</summary>
-    static EnterGame NewGame(int webPort)
-    {
-        var go = new GameObject("GameManager");
-        EnterGame enter = go.AddComponent<EnterGame>();
-        enter.webIP = "127.0.0.1";
-        enter.webPort = webPort;
-        enter.isHttps = false;
-        enter.IsExceptionLog = true;
-        return enter;
-    }
-
     [Fact]
     public void StartsAfterTheVersionCheckAndRetriesAFailedOne()
     {
@@ -24,7 +12,7 @@ public class GameStartTests
         int port = ServerProcess.FreePort();
         using (var log = new TestEnv.Log())
         {
-            EnterGame enter = NewGame(port);
+            EnterGame enter = TestEnv.NewGame(port);
             Assert.True(TestEnv.Until(() => log.Has("请求出错了")));
             TestEnv.Frames(1);
             GComponent failure = StaticLoadingResWin.instance.contentPane.GetChild("updateFailureWindow").asCom;

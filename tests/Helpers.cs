@@ -43,13 +43,28 @@ static class TestEnv
         return true;
     }
 
+    /// <summary>The game scene: "GameManager" with EnterGame, as host/ builds it.</summary>
+    public static EnterGame NewGame(int webPort, string webUrl = null)
+    {
+        var go = new GameObject("GameManager");
+        EnterGame enter = go.AddComponent<EnterGame>();
+        enter.webIP = "127.0.0.1";
+        enter.webPort = webPort;
+        enter.isHttps = false;
+        enter.IsExceptionLog = true;
+        enter.UpdateMode = webUrl != null;
+        enter.WebUrl = webUrl;
+        return enter;
+    }
+
     /// <summary>Collects what is logged while it lives.</summary>
     public sealed class Log : IDisposable
     {
         public readonly List<string> Lines = new List<string>();
         public Log() { Application.logMessageReceived += OnLog; }
         void OnLog(string text, string trace, LogType type) { lock (Lines) Lines.Add(text); }
-        public bool Has(string part) { lock (Lines) return Lines.Exists(l => l.Contains(part)); }
+        public bool Has(string part) { return Count(part) > 0; }
+        public int Count(string part) { lock (Lines) return Lines.FindAll(l => l.Contains(part)).Count; }
         public void Dispose() { Application.logMessageReceived -= OnLog; }
     }
 }

@@ -64,7 +64,18 @@ namespace UnityEngine
             return key == null ? null : Assets.Create(key, () => entries[key], type);
         }
 
-        public Object[] LoadAllAssets() { return entries.Keys.Select(k => Assets.Create(k, () => entries[k], null)).Where(a => a != null).ToArray(); }
+        /// <summary>Every asset; an image gives its texture and its sprite, as Unity's sprite imports do.</summary>
+        public Object[] LoadAllAssets()
+        {
+            var all = new List<Object>();
+            foreach (string k in entries.Keys)
+            {
+                Object asset = Assets.Create(k, () => entries[k], null);
+                if (asset != null) all.Add(asset);
+                if (asset is Texture2D) all.Add(Assets.Create(k, () => entries[k], typeof(Sprite)));
+            }
+            return all.ToArray();
+        }
 
         public void Unload(bool unloadAllLoadedObjects) { entries.Clear(); }
     }

@@ -31,6 +31,27 @@ namespace XLua
             lua.LoadString("local log = ...\n" +
                 "print = function(...) local t = table.pack(...) for i = 1, t.n do t[i] = tostring(t[i]) end log(table.concat(t, '\\t')) end", "print")
                 .Call(Native(L => { UnityEngine.Debug.Log("LUA: " + KeraLua.Lua.FromIntPtr(L).ToString(1, false)); return 0; }));
+            // As in xLua, CS.Namespace.Type reaches C# types (through NLua's luanet).
+            lua.LoadCLRPackage();
+            lua.LoadString("local find = ...\n" +
+                "local function space(prefix) return setmetatable({}, { __index = function(t, k)\n" +
+                "  local name = prefix and prefix .. '.' .. k or k\n" +
+                "  local asm, v = find(name)\n" +
+                "  if asm then luanet.load_assembly(asm) v = luanet.import_type(name) else v = space(name) end\n" +
+                "  rawset(t, k, v) return v end }) end\n" +
+                "CS = space(nil)", "CS").Call(Native(FindAssembly));
+        }
+
+        // Called from Lua with a type's full name; returns the name of the assembly that holds it, or nothing.
+        static int FindAssembly(IntPtr L)
+        {
+            KeraLua.Lua s = KeraLua.Lua.FromIntPtr(L);
+            string name = s.ToString(1, false);
+            Assembly asm = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetType(name) != null);
+            if (asm == null)
+                return 0;
+            s.PushString(asm.GetName().Name);
+            return 1;
         }
 
         public LuaTable Global { get { return global; } }
