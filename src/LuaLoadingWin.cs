@@ -161,7 +161,7 @@ public class LuaLoadingWin : BaseFGUI
     {
 
         // Finds the mask by the name set in CreatMask; does nothing if no mask was created.
-        var a = this.GetChild("_BgMask") as GGraph;
+        var a = ((GComponent)this).GetChild("_BgMask") as GGraph;
         if (a != null)
         {
             this.RemoveChild(a, true);

@@ -20,9 +20,7 @@ public class AssetLoadingTests
         url = "http://127.0.0.1:" + server.HttpPort + "/";
         AppConst.WebUrl = url;
         AppConst.UpdateMode = false;
-        var view = new GameObject("loader").AddComponent<AppView>();
-        view.enabled = false;
-        AssetMgr.LoadMonoBehaviour = view;
+        TestEnv.CoroutineHost();
         return server;
     }
 

@@ -19,8 +19,24 @@ static class TestEnv
         return dir;
     }
 
+    /// <summary>A temp copy of the Assets folder, for a test that adds files to it.</summary>
+    public static string CopyAssets()
+    {
+        string data = NewTempDir();
+        foreach (string f in Directory.GetFiles(Assets, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(data, f.Substring(Assets.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        return data;
+    }
+
+    /// <summary>As a new launch: the engine's paths, and no loads left waiting from an earlier test's game.</summary>
     public static void Reset(string dataPath = null)
     {
+        foreach (string name in new[] { "comFunDic", "errorFunDic" })
+            ((System.Collections.IDictionary)typeof(LoaderBytesVO).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         Application.dataPath = dataPath ?? Assets;
         Application.persistentDataPath = NewTempDir();
     }
@@ -55,6 +71,14 @@ static class TestEnv
         enter.UpdateMode = webUrl != null;
         enter.WebUrl = webUrl;
         return enter;
+    }
+
+    /// <summary>A MonoBehaviour that runs AssetMgr's coroutines, as AppView does in the game.</summary>
+    public static void CoroutineHost()
+    {
+        var view = new GameObject("loader").AddComponent<BaseFramework.AppView>();
+        view.enabled = false;
+        BaseFramework.AssetMgr.LoadMonoBehaviour = view;
     }
 
     /// <summary>Collects what is logged while it lives.</summary>

@@ -60,9 +60,9 @@ class ResourceSite
 
 public class HotUpdateTests
 {
-    static GComponent ResWin { get { return StaticLoadingResWin.instance.contentPane; } }
+    internal static GComponent ResWin { get { return StaticLoadingResWin.instance.contentPane; } }
 
-    static EnterGame Start(ServerProcess server, TestEnv.Log log, string until)
+    internal static EnterGame Start(ServerProcess server, TestEnv.Log log, string until)
     {
         AssetMgr.isLuaUpdate = false;
         int before = log.Count(until);
@@ -72,7 +72,7 @@ public class HotUpdateTests
         return enter;
     }
 
-    static void Stop(EnterGame enter)
+    internal static void Stop(EnterGame enter)
     {
         Object.Destroy(enter.gameObject);
         TestEnv.Frames(1);
@@ -184,13 +184,7 @@ public class HotUpdateTests
             Assert.Equal(3, log.Lines.Skip(local).Count(l => l.StartsWith("LoadDataPath==")));
         }
 
-        string data = TestEnv.NewTempDir();
-        foreach (string f in Directory.GetFiles(TestEnv.Assets, "*", SearchOption.AllDirectories))
-        {
-            string to = Path.Combine(data, f.Substring(TestEnv.Assets.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
+        string data = TestEnv.CopyAssets();
         foreach (string f in new[] { "files.txt", "luatemp.bytes", "protos.bytes" }) File.Copy(Path.Combine(site.Dir, f), Path.Combine(data, "StreamingAssets", f));
         TestEnv.Reset(data);
         using (var server = new ServerProcess("version=1.0.0_0_0"))

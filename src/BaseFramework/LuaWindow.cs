@@ -138,7 +138,7 @@ namespace BaseFramework
 
         public void RemoveMask()
         {
-            var mask = this.GetChild("_BgMask")?.asGraph;
+            var mask = ((GComponent)this).GetChild("_BgMask")?.asGraph;
             if (mask != null)
             {
                 // True also disposes the mask.

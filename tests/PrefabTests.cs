@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using FairyGUI;
+using UnityEngine;
+using Xunit;
+
+public class PrefabTests
+{
+    class TestPrefab : BasePrefab
+    {
+        public int inits, shown;
+        protected override void InitUI() { inits++; }
+        protected override void OnShown() { shown++; }
+    }
+
+    static void Prefabs()
+    {
+        WindowTests.WithPrefab();
+        File.WriteAllText(Path.Combine(Application.dataPath, "Resources/Prefabs/ball.prefab"), "");
+        Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources/Public"));
+        File.WriteAllText(Path.Combine(Application.dataPath, "Resources/Public/coin.prefab"), "");
+    }
+
+    [Fact]
+    public void BasePrefabLoadsItsListThenItsPaneOnItsLayer()
+    {
+        Prefabs();
+        string layerName = "layer" + Guid.NewGuid();
+        PrefabObject layer = PrefabMgr.AddLayer(0, layerName);
+        var view = new TestPrefab { layer = layerName, isShowLoading = true, loadingWin = new LuaLoadingWin() };
+        view.SetPath("box");
+        view.AddPrefab("ball");
+        view.AddPrefab("ball");
+
+        view.Show();
+        Assert.Equal(2, view.loadingWin.resSize);
+        Assert.True(view.isInit);
+        Assert.Equal(new[] { 1, 1 }, new[] { view.inits, view.shown });
+        Assert.Equal("box(Clone)", view.ui.gameObject.name);
+        Assert.Same(view.transform, view.ui.transform.parent);
+        Assert.Same(layer.transform, view.transform.parent);
+        Assert.Equal(1, PrefabMgr.loadNumDic["Prefabs/ball"]);
+        Assert.Equal(1, PrefabMgr.loadNumDic["Prefabs/box"]);
+
+        view.Hide();
+        Assert.False(view.visible);
+        view.Show();
+        Assert.True(view.visible);
+        Assert.Equal(2, view.shown);
+
+        GameObject pane = view.ui.gameObject;
+        view.Dispose();
+        TestEnv.Frames(1);
+        Assert.True(pane == null);
+        Assert.False(PrefabMgr.loadNumDic.ContainsKey("Prefabs/ball"));
+        Assert.False(PrefabMgr.loadNumDic.ContainsKey("Prefabs/box"));
+        UnityEngine.Object.Destroy(view.gameObject);
+    }
+
+    [Fact]
+    public void PrefabMgrCountsAndCreates()
+    {
+        Prefabs();
+        LoaderBytesVO box = BaseFramework.AssetMgr.LoadAssetBundle("Prefabs/box", null, typeof(GameObject));
+        PrefabMgr.AddRes("Prefabs/box", box);
+        PrefabMgr.AddRes("Prefabs/box", null);
+        PrefabMgr.RemoveRes("Prefabs/box");
+        Assert.Equal(1, PrefabMgr.loadNumDic["Prefabs/box"]);
+
+        var graph = new GGraph();
+        GameObject made = PrefabMgr.CreatePrefab("box", graph);
+        Assert.Same(made, ((GoWrapper)graph.nativeObject).wrapTarget);
+        Assert.Null(PrefabMgr.CreatePrefab("nothing"));
+        PrefabMgr.RemoveRes("Prefabs/box");
+        Assert.False(PrefabMgr.ResMap.ContainsKey("Prefabs/box"));
+
+        GameObject loaded = null, viaUi = null;
+        PrefabMgr.LoadPrefab("ball", go => loaded = go);
+        UIMgr.LoadPrefab("ball", go => viaUi = go);
+        Assert.Equal("ball(Clone)", loaded.name);
+        Assert.NotSame(loaded, viaUi);
+        Assert.Equal("coin(Clone)", PrefabMgr.CreatePublicPrefab("coin").name);
+
+        var holder = new PrefabObject();
+        holder.CreatePrefab("holder");
+        PrefabMgr.AddChild(new PrefabObject(loaded), holder);
+        Assert.Same(loaded, holder.GetChildAt(0));
+        Assert.Null(holder.IsRaycast(new Ray(Vector3.zero, Vector3.one)));
+        holder.Destroy();
+
+        string resName = null;
+        AssetBundle bundle = null;
+        var vo = new LoaderBytesVO("x", "pack" + Guid.NewGuid()) { data = AssetBundle.LoadFromMemory(ResourceSite.Zip(ResourceSite.Entry("a.txt", "a"))) };
+        new LoaderRes(n => resName = n).LoadCom(vo);
+        new PackLoader((n, ab) => bundle = ab).LoadCom(vo);
+        Assert.Same(vo, BaseFramework.AssetMgr.GetRes(resName));
+        Assert.Same(vo.data, bundle);
+        TestEnv.Frames(1);
+    }
+}
