@@ -9,7 +9,8 @@
 // It also stops at Ctrl+C or "quit"; then OnApplicationQuit is sent, as Unity does.
 //
 // Nothing is drawn, so stdin stands in for the mouse and keyboard, one command a line; PATH is the end
-// of an object's path of names under the FairyGUI root, such as updateFailureWindow/btn_fail_sure:
+// of an object's path of names under the FairyGUI root, such as updateFailureWindow/btn_fail_sure
+// (a name that siblings share takes its index, as in list/ListItem#1):
 //   tree                          print the objects under the root
 //   click PATH                    click it
 //   text PATH VALUE               type VALUE into it
@@ -124,7 +125,9 @@ static class Program
         for (int i = 0; i < com.numChildren; i++)
         {
             GObject child = com.GetChildAt(i);
-            string path = child.name == "" ? prefix : prefix == "" ? child.name : prefix + "/" + child.name;
+            string name = child.name;
+            for (int j = 0; j < com.numChildren; j++) if (j != i && com.GetChildAt(j).name == name) { name += "#" + i; break; }
+            string path = name == "" ? prefix : prefix == "" ? name : prefix + "/" + name;
             yield return new KeyValuePair<string, GObject>(path, child);
             if (child is GComponent sub) foreach (var p in Walk(sub, path)) yield return p;
         }

@@ -14,6 +14,7 @@ public class MapEditMain : MonoBehaviour
 
         // Rebuilds the map table from the saved files on each start.
         MapEditMgr.getAllMap();
+        new MapEditWin().Show();
 	}
 
 	void Update()

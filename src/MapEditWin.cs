@@ -321,7 +321,7 @@ public class MapEditWin : Window
             }
             mapList.visible = false;
 
-            cMapVO = allMapList[showList.selectedIndex];
+            MapEditMgr.cMapVO = cMapVO = allMapList[showList.selectedIndex];
             ShowMapAllInfo(cMapVO);
         });
     }
@@ -773,7 +773,7 @@ public class MapEditWin : Window
         vo.x = numX;
         vo.y = numY;
         vo.boxArr = boxArr;
-        MapEditMgr.cMapVO = vo;
+        MapEditMgr.cMapVO = cMapVO = vo;
 
         DrawBoxs(vo, isCs);
 
