@@ -4,8 +4,15 @@ using FairyGUI;
 using UnityEngine;
 using Xunit;
 
-public class MapEditorTests
+public class MapEditorTests : System.IDisposable
 {
+    /// <summary>The editor's packages go, as when the editor program ends; Fairy/Public shares its name with the game's UI/Public.</summary>
+    public void Dispose()
+    {
+        foreach (string p in new[] { "Public", "MapTiled", "MapImage", "MapEdit", "Map_1" })
+            try { UIPackage.RemovePackage("Fairy/" + p); } catch (System.Exception) { }
+    }
+
     /// <summary>The mapedit scene, as host/ builds it; returns the editor window's pane.</summary>
     static GComponent OpenEditor()
     {

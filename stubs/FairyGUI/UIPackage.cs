@@ -20,7 +20,8 @@ namespace FairyGUI
         public string name { get; private set; }
         string assetPath;
 
-        public static UIPackage GetByName(string name) { return packages.FirstOrDefault(p => p.name == name); }
+        /// <summary>The latest one added under that name.</summary>
+        public static UIPackage GetByName(string name) { return packages.LastOrDefault(p => p.name == name); }
 
         /// <summary>Reads the view file &lt;assetPath&gt;_fui through Resources.Load.</summary>
         public static UIPackage AddPackage(string assetPath)
@@ -46,8 +47,6 @@ namespace FairyGUI
         {
             XElement root = XDocument.Parse(Encoding.UTF8.GetString(bytes)).Root;
             var pkg = new UIPackage { name = (string)root.Attribute("name"), assetPath = assetPath };
-            var existing = GetByName(pkg.name);
-            if (existing != null) return existing;
             foreach (var item in root.Elements()) pkg.items[(string)item.Attribute("name")] = item;
             packages.Add(pkg);
             return pkg;
@@ -56,7 +55,7 @@ namespace FairyGUI
         /// <summary>By the package's name or the path it was added from.</summary>
         public static void RemovePackage(string packageIdOrName)
         {
-            var pkg = packages.FirstOrDefault(p => p.name == packageIdOrName || p.assetPath == packageIdOrName);
+            var pkg = packages.LastOrDefault(p => p.name == packageIdOrName || p.assetPath == packageIdOrName);
             if (pkg == null) throw new Exception("FairyGUI: '" + packageIdOrName + "' is not a valid package id or name.");
             packages.Remove(pkg);
         }
