@@ -44,8 +44,11 @@ public class GameStartTests
 
             EngineLoop.Quit();
             Assert.True(log.Has("LUA: main OnApplicationQuit after"));
-            Object.Destroy(enter.gameObject);
+            SceneMgr.RebootGameMain();
             TestEnv.Frames(1);
+            Assert.True(enter == null);
+            Assert.Equal(0, GRoot.inst.numChildren);
+            Assert.Equal("GameMain", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
     }
 }

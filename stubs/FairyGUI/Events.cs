@@ -173,7 +173,8 @@ namespace FairyGUI
         public static Stage inst { get { return instance ?? (instance = new Stage()); } }
         public float soundVolume = 1;
         internal bool soundEnabled = true;
-        internal readonly AudioSource audio = new AudioSource();
+        /// <summary>It plays on an AudioSource of its own GameObject.</summary>
+        AudioSource audio { get { return gameObject.GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>(); } }
         /// <summary>Where the pointer is; nothing moves it but the host or a test.</summary>
         public Vector2 touchPosition;
 
