@@ -43,12 +43,15 @@ public class LuaSocketClient
 
     void onSocketData(ProtobufMsg msg)
     {
-        return;
+        GetDataTimer = TimeHelp.GetTimeStampSecond();
+        isSendTimer = false;
+        (m_FuncMap[msg.cmdId] as System.Action<ProtobufMsg>)?.Invoke(msg);
     }
 
     //连接socket
     public void ConnectServer()
     {
+        socketClient.Connect(hostIp, hostPort, OnConnectRs, (index, cmdId, data) => onSocketData(new ProtobufMsg(index, cmdId, data)));
     }
 
 
@@ -81,7 +84,7 @@ public class LuaSocketClient
             {
 
             }
-            else if (cType.IndexOf("error_") > 0)
+            else if (cType.IndexOf("error_") >= 0)
             {
                 if (isCount)
                 {

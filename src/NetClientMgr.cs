@@ -33,9 +33,13 @@ public class NetClientMgr
  
     private static void onSocketData(ProtobufMsg msg)
     {
+        GetDataTimer = TimeHelp.GetTimeStampSecond();
+        isSendTimer = false;
+        (m_FuncMap[msg.cmdId] as Action<ProtobufMsg>)?.Invoke(msg);
     }
 	public static void ConnectServer() 
     {
+        socketClient.Connect(hostIp, hostPort, OnConnectRs, (index, cmdId, data) => onSocketData(new ProtobufMsg(index, cmdId, data)));
 	}
  
 	static void OnConnectRs(string cType)
@@ -65,7 +69,7 @@ public class NetClientMgr
             }
             else if (cType == "onClose")
             { }
-            else if (cType.IndexOf("error_") > 0)
+            else if (cType.IndexOf("error_") >= 0)
             {
                 if (isCount)
                 { //当前是游戏状态下，我们才会去重连

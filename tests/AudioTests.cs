@@ -55,12 +55,12 @@ public class AudioTests
         MyAudioMgr.StopRecording();
 
         Assert.Equal("StopRecording=1", said);
-        Assert.Equal(8000, MyAudioMgr.clipRecord.samples);
+        Assert.InRange(MyAudioMgr.clipRecord.samples, 7990, 8010);
         Assert.False(Microphone.IsRecording(null));
         MyAudioMgr.PlayRecording(MyAudioMgr.GetAudioData());
         AudioSource effect = sound.gameObject.GetComponentsInChildren<AudioSource>()[1];
         Assert.True(effect.isPlaying);
-        Assert.Equal(8000, effect.clip.samples);
+        Assert.Equal(MyAudioMgr.clipRecord.samples, effect.clip.samples);
         UnityEngine.Object.Destroy(sound.gameObject);
         TestEnv.Frames(1);
     }

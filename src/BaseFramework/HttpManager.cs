@@ -307,6 +307,7 @@ namespace BaseFramework
             }
 
             UnityWebRequest request = new UnityWebRequest(url + str, "GET");
+            request.downloadHandler = new DownloadHandlerBuffer();
             request.SetRequestHeader("Content-Type", "application/json;charset=utf-8");
             yield return request.SendWebRequest();
 
