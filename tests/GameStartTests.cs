@@ -42,6 +42,9 @@ public class GameStartTests
             Assert.Equal(new[] { 1300f / 1280, 1f, 0f }, new[] { GRoot.inst.scaleX, GRoot.inst.scaleY, GRoot.inst.x });
             Screen.width = 1280;
 
+            EngineLoop.Focus(false);
+            EngineLoop.Pause(true);
+            Assert.True(log.Has("LUA: main OnApplicationFocus false") && log.Has("LUA: main OnApplicationPause true"));
             EngineLoop.Quit();
             Assert.True(log.Has("LUA: main OnApplicationQuit after"));
             SceneMgr.RebootGameMain();

@@ -57,8 +57,12 @@ public class MapDataTests
     public void GetMapDataByIdReadsResources()
     {
         string data = TestEnv.NewTempDir();
-        Directory.CreateDirectory(Path.Combine(data, "Resources/Map/MapData"));
-        File.WriteAllBytes(Path.Combine(data, "Resources/Map/MapData/7.bytes"), MapBytes(2, 2, Tiles, (i, j) => 0));
+        byte[] bytes = MapBytes(2, 2, Tiles, (i, j) => 0);
+        foreach (string path in new[] { "MapData/7.bytes", "MapNewData/7.bytes", "battleMap/b1.bytes" })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, "Resources/Map", path)));
+            File.WriteAllBytes(Path.Combine(data, "Resources/Map", path), bytes);
+        }
         TestEnv.Reset(data);
 
         MapObj map = SceneMgr.GetMapData(7);
@@ -66,6 +70,10 @@ public class MapDataTests
         Assert.Equal(7, map.id);
         Assert.Equal(110, map.titleArr[1][0]);
         Assert.Null(SceneMgr.GetMapData(8));
+        Assert.Equal(bytes, SceneMgr.GetNewMapData(7));
+        Assert.Null(SceneMgr.GetNewMapData(8));
+        Assert.Equal(101, SceneMgr.GetBattleMapData("b1").titleArr[0][1]);
+        Assert.Null(SceneMgr.GetBattleMapData("b2"));
     }
 
     static MyAStar NewAStar(int[][] boxArr)

@@ -44,17 +44,25 @@ public class NetworkTests
         EventMgr.AddEventListener("reconnectionError", ctx => errors++);
     }
 
+    /// <summary>NetClientMgr started as AppView starts it and connected to the port; the connect count before.</summary>
+    static int Connect(int port, Func<Socket> accept = null)
+    {
+        NetClientMgr.init();
+        NetClientMgr.hostIp = "127.0.0.1";
+        NetClientMgr.hostPort = port;
+        int before = connects;
+        NetClientMgr.ConnectServer();
+        accept?.Invoke();
+        Assert.True(TestEnv.Until(() => connects > before));
+        return before;
+    }
+
     [Fact]
     public void NetClientMgrConnectsSendsAndDeliversToListeners()
     {
         using (var server = new ServerProcess())
         {
-            NetClientMgr.init();
-            NetClientMgr.hostIp = "127.0.0.1";
-            NetClientMgr.hostPort = server.TcpPort;
-            int before = connects;
-            NetClientMgr.ConnectServer();
-            Assert.True(TestEnv.Until(() => connects > before));
+            int before = Connect(server.TcpPort);
 
             var got = new List<ProtobufMsg>();
             int removed = 0;
@@ -132,13 +140,7 @@ public class NetworkTests
                 s = peer.Accept();
             }
 
-            NetClientMgr.init();
-            NetClientMgr.hostIp = "127.0.0.1";
-            NetClientMgr.hostPort = peer.Port;
-            int before = connects;
-            NetClientMgr.ConnectServer();
-            s = peer.Accept();
-            Assert.True(TestEnv.Until(() => connects > before));
+            Connect(peer.Port, () => s = peer.Accept());
             NetClientMgr.SendData(7, Encoding.UTF8.GetBytes("hi"));
             var wire = new byte[12];
             s.ReceiveTimeout = 5000;
@@ -165,12 +167,7 @@ public class NetworkTests
         var server = new ServerProcess();
         try
         {
-            NetClientMgr.init();
-            NetClientMgr.hostIp = "127.0.0.1";
-            NetClientMgr.hostPort = server.TcpPort;
-            int before = connects;
-            NetClientMgr.ConnectServer();
-            Assert.True(TestEnv.Until(() => connects > before));
+            int before = Connect(server.TcpPort);
 
             server.Stop();
             Assert.True(TestEnv.Until(() => ModalWait()?.parent != null, 8));
