@@ -14,7 +14,6 @@ namespace FairyGUI
     public class InputEvent
     {
         public KeyCode keyCode;
-        public int touchId;
     }
 
     public class EventContext
@@ -76,7 +75,6 @@ namespace FairyGUI
         readonly string type;
         public EventListener(EventDispatcher owner, string type) { this.owner = owner; this.type = type; }
 
-        public bool isEmpty { get { return !owner.hasEventListeners(type); } }
         public void Add(EventCallback0 callback) { owner.AddListener(type, callback); }
         public void Add(EventCallback1 callback) { owner.AddListener(type, callback); }
         public void Remove(EventCallback0 callback) { owner.Listeners(type).Remove(callback); }

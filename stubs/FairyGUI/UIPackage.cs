@@ -253,8 +253,6 @@ namespace FairyGUI
             win.Shown();
         }
 
-        public void HideWindow(Window win) { win.Hide(); }
-
         /// <summary>Built from UIConfig.globalModalWaiting; nothing shows while that is unset.</summary>
         public void ShowModalWait()
         {

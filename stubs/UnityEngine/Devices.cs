@@ -38,7 +38,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool loop, mute;
+        public bool loop;
         public float volume = 1;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }

@@ -116,7 +116,6 @@ namespace UnityEngine.Networking
         public bool isDone { get { return job != null && job.done; } }
         public Result result { get { return !isDone ? Result.InProgress : job.connectionError ? Result.ConnectionError : job.code >= 400 ? Result.ProtocolError : Result.Success; } }
         public bool isNetworkError { get { return result == Result.ConnectionError; } }
-        public bool isHttpError { get { return result == Result.ProtocolError; } }
         public string error { get { return isDone ? job.error : null; } }
         public long responseCode { get { return isDone ? job.code : 0; } }
         public float downloadProgress { get { return job == null ? 0 : job.Progress; } }
@@ -181,7 +180,7 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine
 {
-    public enum AudioType { UNKNOWN = 0, MPEG = 13, WAV = 20 }
+    public enum AudioType { UNKNOWN = 0, MPEG = 13 }
 
     public class WWW : IDisposable
     {
