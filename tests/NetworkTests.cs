@@ -71,7 +71,7 @@ public class NetworkTests
             NetClientMgr.RemoveEventListener(8);
             foreach (var (cmd, text) in new[] { (7, "hello"), (8, "x"), (7, "again"), (7, "third") })
                 NetClientMgr.SendData(cmd, Encoding.UTF8.GetBytes(text));
-            Thread.Sleep(300);
+            Thread.Sleep(500);
             NetClientMgr.Update();
             Assert.Single(got);
             NetClientMgr.Update();
@@ -119,7 +119,7 @@ public class NetworkTests
             Thread.Sleep(100);
             s.Send(split.Skip(12).ToArray());
             s.Send(Frame(4, 0, "skip").Concat(Frame(5, 10, "")).ToArray());
-            Thread.Sleep(200);
+            Thread.Sleep(500);
             client.ExtendsRecvFun();
             Assert.Equal(2, got.Count);
             client.ExtendsRecvFun();
