@@ -31,6 +31,9 @@ public class GameStartTests
 
             Debug.LogError("boom");
             Assert.True(log.Has("LUA: main onMessage Exception logtype_Error|logString_boom|stackTrace"));
+            System.IO.File.WriteAllBytes(Util.DataPath + "ui@pack.unity3d", ResourceSite.Zip(ResourceSite.Entry("Assets/Resources/UI/Pack_fui.xml", "<package name='Pack'><component name='Main'/></package>")));
+            Assert.NotNull(enter.GetComponent<AppView>().LuaLoadAssetBundle("ui@pack.unity3d", true));
+            Assert.NotNull(UIPackage.CreateObject("Pack", "Main"));
             AppFacade.Instance.SendMessageCommand("ResourcesLoaded");
             Assert.True(log.Has("加载完成,进入Lua生命周期"));
 
