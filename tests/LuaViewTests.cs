@@ -9,15 +9,19 @@ public class LuaViewTests
 {
     static readonly LuaEnv env = new LuaEnv();
 
-    /// <summary>A Lua table whose hooks record their calls, as a view script's table does.</summary>
-    static LuaTable Peer()
+    /// <summary>A Lua table whose hooks record their calls into self, connected to the view by Lua as
+    /// a view script connects its own table.</summary>
+    static LuaTable Peer(object view)
     {
+        env.Global.Set("view", view);
         return (LuaTable)env.DoString(@"
             local t = { calls = {} }
+            function t:Connect() view:ConnectLua(self) end
             for _, n in ipairs({ 'OnInit', 'OnShown', 'OnHide', 'OnClick', 'OnDispose', 'DoShowAnimation', 'DoHideAnimation' }) do
                 t[n] = function(self, obj) table.insert(self.calls, n .. (obj and (':' .. obj.name) or '')) end
             end
             t.Calls = function(self) local s = table.concat(self.calls, ',') self.calls = {} return s end
+            t:Connect()
             return t")[0];
     }
 
@@ -28,10 +32,9 @@ public class LuaViewTests
     {
         TestEnv.Reset();
         AppConst.UpdateMode = false;
-        LuaTable peer = Peer();
         var win = new LuaWindow { isShowLoading = false };
         win.SetUIPath("MahjongLogin", "MahjongLoginWin");
-        win.ConnectLua(peer);
+        LuaTable peer = Peer(win);
         win.Show();
         Assert.Equal("OnInit,OnShown,DoShowAnimation", Calls(peer));
 
@@ -54,7 +57,7 @@ public class LuaViewTests
 
         var kept = new LuaWindow { isShowLoading = false, isDoAnimation = true };
         kept.SetUIPath("MahjongLogin", "MahjongLoginWin");
-        kept.ConnectLua(peer);
+        peer = Peer(kept);
         kept.Show();
         Calls(peer);
         kept.Hide();
@@ -68,10 +71,9 @@ public class LuaViewTests
     {
         TestEnv.Reset();
         AppConst.UpdateMode = false;
-        LuaTable peer = Peer();
         var win = new LuaLoadingWin { isShowLoading = false };
         win.SetUIPath("MahjongLogin", "MahjongLoginWin");
-        win.ConnectLua(peer);
+        LuaTable peer = Peer(win);
         win.ShowUI("加载", 3);
         win.UpdataDes(null, 2);
         Assert.Equal("OnInit,OnShown,DoShowAnimation", Calls(peer));
@@ -89,12 +91,11 @@ public class LuaViewTests
     {
         var parent = new LuaGComponent();
         parent.SetGComponent(new GComponent());
-        LuaTable parentPeer = Peer(), childPeer = Peer();
-        parent.ConnectLua(parentPeer);
+        LuaTable parentPeer = Peer(parent);
         var child = new LuaGComponent();
         var childCom = new GComponent();
         child.SetGComponent(childCom);
-        child.ConnectLua(childPeer);
+        LuaTable childPeer = Peer(child);
         var other = new LuaGComponent();
         other.SetGComponent(new GComponent());
 
@@ -122,9 +123,8 @@ public class LuaViewTests
         view.Show();
         Assert.Equal(new object[] { 1L, 1L }, env.DoString("return inits, shown"));
 
-        LuaTable peer = Peer();
         var go = new LuaGameObject();
-        go.ConnectLua(peer);
+        LuaTable peer = Peer(go);
         go.Dispose();
         go.Dispose();
         Assert.Equal("OnDispose", Calls(peer));

@@ -40,6 +40,40 @@ namespace XLua
                 "  if asm then luanet.load_assembly(asm) v = luanet.import_type(name) else v = space(name) end\n" +
                 "  rawset(t, k, v) return v end }) end\n" +
                 "CS = space(nil)", "CS").Call(Native(FindAssembly));
+            // As in xLua, a Lua table handed to a C# method or constructor arrives as an XLua.LuaTable:
+            // NLua's calls (the __call of its method and type userdata) get the tables wrapped first.
+            KeraLua.Lua state = lua.State;
+            foreach (string name in new[] { "luaNet_function", "luaNet_class" })
+            {
+                state.GetMetaTable(name);
+                state.GetField(-1, "__call");
+                KeraLua.LuaFunction call = state.ToCFunction(-1), wrapped = L => call(WrapTables(L));
+                callbacks.Add(wrapped);
+                state.Pop(1);
+                state.PushCFunction(wrapped);
+                state.SetField(-2, "__call");
+                state.Pop(1);
+            }
+        }
+
+        // Replaces each table among a call's arguments (in any thread) with an XLua.LuaTable object. NLua
+        // pushes an XLua.LuaTable as its table, so the object goes through the translator's PushObject,
+        // which NLua keeps internal.
+        static readonly PropertyInfo translator = typeof(NLua.Lua).GetProperty("Translator", BindingFlags.Instance | BindingFlags.NonPublic);
+        static readonly MethodInfo pushObject = translator.PropertyType.GetMethod("PushObject", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        IntPtr WrapTables(IntPtr L)
+        {
+            KeraLua.Lua s = KeraLua.Lua.FromIntPtr(L);
+            for (int i = 1; i <= s.GetTop(); i++)
+                if (s.Type(i) == KeraLua.LuaType.Table)
+                {
+                    s.PushCopy(i);
+                    var table = new LuaTable(this, new NLua.LuaTable(s.Ref(KeraLua.LuaRegistry.Index), lua));
+                    pushObject.Invoke(translator.GetValue(lua), new object[] { s, table, "luaNet_metatable" });
+                    s.Replace(i);
+                }
+            return L;
         }
 
         // Called from Lua with a type's full name; returns the name of the assembly that holds it, or nothing.
@@ -152,7 +186,8 @@ namespace XLua
         }
     }
 
-    public class LuaTable : IDisposable
+    // NLua hands a LuaTable back to Lua as its table, as xLua does (ILuaGeneratedType).
+    public class LuaTable : IDisposable, NLua.ILuaGeneratedType
     {
         readonly LuaEnv env;
         internal NLua.LuaTable table;
@@ -191,6 +226,11 @@ namespace XLua
         public void Dispose()
         {
             table.Dispose();
+        }
+
+        NLua.LuaTable NLua.ILuaGeneratedType.LuaInterfaceGetLuaTable()
+        {
+            return table;
         }
 
         internal static object ToLua(object value)
