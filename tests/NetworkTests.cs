@@ -173,7 +173,8 @@ public class NetworkTests
             Assert.True(TestEnv.Until(() => ModalWait()?.parent != null, 8));
             Assert.Equal("连接服务器……", ModalWait().text);
             server.Start();
-            Assert.True(TestEnv.Until(() => connects > before + 1, 8));
+            // Reconnects are tried in the seconds 5 and 10 after the loss; a slow machine may miss the first.
+            Assert.True(TestEnv.Until(() => connects > before + 1, 12));
 
             int gaveUp = errors;
             NetClientMgr.hostPort = ServerProcess.FreePort();
