@@ -210,7 +210,7 @@ namespace XLua
 
         public void Set<TKey, TValue>(TKey key, TValue value)
         {
-            table[(object)key] = ToLua(value);
+            table[(object)key] = value;
         }
 
         public void SetMetaTable(LuaTable metaTable)
@@ -231,12 +231,6 @@ namespace XLua
         NLua.LuaTable NLua.ILuaGeneratedType.LuaInterfaceGetLuaTable()
         {
             return table;
-        }
-
-        internal static object ToLua(object value)
-        {
-            LuaTable t = value as LuaTable;
-            return t != null ? t.table : value;
         }
 
         // Converts a value NLua read from Lua to the type the caller asked for.
@@ -287,7 +281,7 @@ namespace XLua
 
             public object Invoke(object[] args)
             {
-                object[] results = function.Call(args.Select(ToLua).ToArray());
+                object[] results = function.Call(args);
                 if (returnType == typeof(void))
                     return null;
                 object first = results != null && results.Length > 0 ? results[0] : null;
