@@ -163,6 +163,7 @@ public class HotUpdateTests
         var site = new ResourceSite(port);
         site.Add("fonts.unity3d", ResourceSite.Zip(ResourceSite.Entry("Assets/Resources/Fonts/GameFont.TTF", "")));
         site.Add("ui@loading.unity3d", ResourceSite.Zip(ResourceSite.Entry("Assets/Resources/UI/Loading_fui.xml", File.ReadAllText(Path.Combine(TestEnv.Assets, "Resources/UI/Loading_fui.xml")))));
+        File.WriteAllText(Path.Combine(site.Dir, "Server.xml"), "<root><ip>127.0.0.1</ip><port>10001</port><WebUrl>http://127.0.0.1:" + port + "/</WebUrl></root>");
         site.WriteList();
         using (var server = new ServerProcess("version=0.9.0_1_0 files=" + site.Root, port))
         using (var log = new TestEnv.Log())
@@ -172,6 +173,7 @@ public class HotUpdateTests
             AppConst.isWeb = false;
             Assert.True(log.Has("加入字体=====GameFont"));
             Assert.Equal("GameFont", AssetMgr.GetFonts("GameFont").name);
+            Assert.Equal("10001", AssetMgr.GetComfigXml("port"));
             Assert.Equal("正在加载协议数据。。。", GameFGUI<LoadingWin>.instance.ui.GetChild("load_lab_info").text);
             Stop(enter);
 

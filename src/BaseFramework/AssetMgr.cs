@@ -51,7 +51,7 @@ namespace BaseFramework
         {
             if (loader.data != null)
             {
-                SetComfigXml(loader.data as byte[]);
+                SetComfigXml(loader.IsWWW() ? loader.GetWebData() : loader.data as byte[]);
             }
             LoadLua();
         }
