@@ -17,6 +17,8 @@
 //   key PATH KEYCODE              press a key (UpArrow, DownArrow, LeftArrow, RightArrow) on it
 //   page PATH CONTROLLER INDEX    select a page of one of its controllers
 //   value PATH NUMBER             move a slider, or choose a combobox item, and raise onChanged
+//   focus true|false              the app gains or loses focus (OnApplicationFocus)
+//   pause true|false              the app is paused or resumed (OnApplicationPause)
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -98,6 +100,8 @@ static class Program
     {
         if (c.Length == 0) return false;
         if (c[0] == "quit") return true;
+        if (c[0] == "focus") { EngineLoop.Focus(c.Length > 1 && c[1] == "true"); return false; }
+        if (c[0] == "pause") { EngineLoop.Pause(c.Length > 1 && c[1] == "true"); return false; }
         if (c[0] == "tree") { foreach (var p in Walk(GRoot.inst, "")) Console.WriteLine(p.Key + " " + Describe(p.Value)); return false; }
         GObject obj = c.Length > 1 ? Walk(GRoot.inst, "").Where(p => p.Key == c[1] || p.Key.EndsWith("/" + c[1])).Select(p => p.Value).FirstOrDefault() : null;
         if (obj == null) { Console.WriteLine("no object " + (c.Length > 1 ? c[1] : "")); return false; }

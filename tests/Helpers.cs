@@ -32,11 +32,13 @@ static class TestEnv
         return data;
     }
 
-    /// <summary>As a new launch: the engine's paths, and no loads left waiting from an earlier test's game.</summary>
+    /// <summary>As a new launch: the engine's paths, no loads left waiting from an earlier test's game, and PrefabMgr's
+    /// statics made anew, since a scene load destroys its layer root.</summary>
     public static void Reset(string dataPath = null)
     {
         foreach (string name in new[] { "comFunDic", "errorFunDic" })
             ((System.Collections.IDictionary)typeof(LoaderBytesVO).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+        typeof(PrefabMgr).TypeInitializer.Invoke(null, null);
         Application.dataPath = dataPath ?? Assets;
         Application.persistentDataPath = NewTempDir();
     }

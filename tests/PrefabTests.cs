@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using FairyGUI;
 using UnityEngine;
 using Xunit;
@@ -20,9 +19,6 @@ public class PrefabTests
         File.WriteAllText(Path.Combine(Application.dataPath, "Resources/Prefabs/ball.prefab"), "");
         Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources/Public"));
         File.WriteAllText(Path.Combine(Application.dataPath, "Resources/Public/coin.prefab"), "");
-        // PrefabMgr's static layer root does not outlive a scene load, which another test may have done.
-        FieldInfo root = typeof(PrefabMgr).GetField("layerPrefab", BindingFlags.NonPublic | BindingFlags.Static);
-        if ((GameObject)root.GetValue(null) == null) root.SetValue(null, new GameObject("layerPrefab"));
     }
 
     [Fact]

@@ -229,7 +229,8 @@ namespace FairyGUI
     public class GRoot : GComponent
     {
         static GRoot instance;
-        float scaleFactor = 1;
+        int designX, designY;
+        UIContentScaler.ScreenMatchMode matchMode;
         GObject modalWaitPane;
         internal GObject dragging, focus;
         /// <summary>What the pointer is over; nothing moves it but the host or a test.</summary>
@@ -240,10 +241,22 @@ namespace FairyGUI
         public override float height { get { return Screen.height / scaleFactor; } set { } }
         public bool modalWaiting { get { return modalWaitPane != null && modalWaitPane.parent == this; } }
 
+        /// <summary>Follows the current screen with the design resolution and match mode given.</summary>
+        float scaleFactor
+        {
+            get
+            {
+                if (designX == 0) return 1;
+                float sx = (float)Screen.width / designX, sy = (float)Screen.height / designY;
+                return matchMode == UIContentScaler.ScreenMatchMode.MatchWidth ? sx : matchMode == UIContentScaler.ScreenMatchMode.MatchHeight ? sy : Math.Min(sx, sy);
+            }
+        }
+
         public void SetContentScaleFactor(int designResolutionX, int designResolutionY, UIContentScaler.ScreenMatchMode screenMatchMode)
         {
-            float sx = (float)Screen.width / designResolutionX, sy = (float)Screen.height / designResolutionY;
-            scaleFactor = screenMatchMode == UIContentScaler.ScreenMatchMode.MatchWidth ? sx : screenMatchMode == UIContentScaler.ScreenMatchMode.MatchHeight ? sy : Math.Min(sx, sy);
+            designX = designResolutionX;
+            designY = designResolutionY;
+            matchMode = screenMatchMode;
         }
 
         public void ShowWindow(Window win)

@@ -62,7 +62,8 @@ namespace UnityEngine
             return recording = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
         }
 
-        public static bool IsRecording(string deviceName) { return recording != null; }
+        /// <summary>A non-looping recording ends at its length.</summary>
+        public static bool IsRecording(string deviceName) { return recording != null && (looping || Time.time - startTime < recording.length); }
 
         public static int GetPosition(string deviceName)
         {

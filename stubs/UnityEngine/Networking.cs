@@ -1,5 +1,5 @@
 // Stand-in for Unity's web requests (UnityWebRequest, WWW, WWWForm and their handlers). They do real
-// HTTP through .NET on a background thread, or read a local path; coroutines poll isDone.
+// HTTP through .NET, each on its own background thread, or read a local path; coroutines poll isDone.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +31,7 @@ namespace UnityEngine.Networking
                 job.done = true;
                 return job;
             }
-            ThreadPool.QueueUserWorkItem(_ => job.Run(url, method, body, headers));
+            new Thread(() => job.Run(url, method, body, headers)) { IsBackground = true }.Start();
             return job;
         }
 
