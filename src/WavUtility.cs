@@ -33,7 +33,7 @@ public class WavUtility
     }
 
     /// <summary>Reads a 16-bit PCM WAV; offsetSamples skips that many samples of its data.</summary>
-    public static AudioClip ToAudioClip(byte[] fileBytes, int offsetSamples = 0, string name = "wav")
+    public static AudioClip ToAudioClip(byte[] fileBytes, int offsetSamples, string name)
     {
         int channels = BitConverter.ToInt16(fileBytes, 22);
         int frequency = BitConverter.ToInt32(fileBytes, 24);

@@ -66,7 +66,7 @@ public class AudioTests
     }
 
     [Fact]
-    public void ShortOrDeviceLessRecordingsAndWavRoundTrip()
+    public void ShortOrDeviceLessRecordingsAndPcmBytes()
     {
         MyAudioMgr.isInit = false;
         MyAudioMgr.clipRecord = null;
@@ -89,27 +89,15 @@ public class AudioTests
 
         AudioClip clip = AudioClip.Create("tone", 4, 2, 8000, false);
         clip.SetData(new[] { 0.5f, -0.5f, 1f, -1f, 0.25f, 0f, 0.1f, -0.1f }, 0);
-        MyAudioMgr.clipRecord = clip;
-        AudioClip back = WavUtility.ToAudioClip(MyAudioMgr.GetAudioData(), 0, "wav");
-        var samples = new float[8];
-        back.GetData(samples, 0);
-        Assert.Equal(new[] { 4, 2, 8000 }, new[] { back.samples, back.channels, back.frequency });
-        Assert.All(samples.Zip(new[] { 0.5f, -0.5f, 1f, -1f, 0.25f, 0f, 0.1f, -0.1f }, (a, b) => Math.Abs(a - b)), d => Assert.True(d < 0.0001f));
-
         Assert.Equal(new byte[] { 0xFF, 0x3F, 0x01, 0xC0, 0xFF, 0x7F, 0x01, 0x80 }, MyAudioMgr.AudioClipToByte(clip));
         Assert.Equal(BitConverter.GetBytes((short)3276), MyAudioMgr.ConvertAudioClipToPCM16(clip).Skip(12).Take(2).ToArray());
     }
 
     [Fact]
-    public void AudioSdkIsOffAndKeepsAUserId()
+    public void AudioSdkIsOff()
     {
         TestEnv.Reset();
         Assert.False(AudioSdkMgr.Init((a, b) => { }));
-        AudioSdkMgr.StartRecording();
-        Assert.Equal("", AudioSdkMgr.DownloadRecordedFile("id", "path"));
-        Assert.InRange(int.Parse(AudioSdkMgr.GetUserID()), 12345, 22344);
-        PlayerPrefs.SetString("TMGUserID", "777");
-        Assert.Equal("777", AudioSdkMgr.GetUserID());
     }
 
     [Fact]

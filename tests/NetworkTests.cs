@@ -249,7 +249,7 @@ public class NetworkTests
             Assert.True(TestEnv.Until(() => got.Count == 9));
 
             Assert.Equal("GET /get ", got["get"]);
-            Assert.Equal("404 Not Found", got["missing"]);
+            Assert.Equal("HTTP status 404", got["missing"]);
             Assert.False(string.IsNullOrEmpty(got["refused"]));
             Assert.Equal("POST /post post=post", got["post"]);
             Assert.Equal("1GET /q?a=1&b=2 ", got["rget"]);

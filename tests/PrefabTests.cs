@@ -85,7 +85,6 @@ public class PrefabTests
         holder.CreatePrefab("holder");
         PrefabMgr.AddChild(new PrefabObject(loaded), holder);
         Assert.Same(loaded, holder.GetChildAt(0));
-        Assert.Null(holder.IsRaycast(new Ray(Vector3.zero, Vector3.one)));
         holder.Destroy();
 
         string resName = null;

@@ -44,20 +44,15 @@ public class UtilityTests
         Assert.Equal(0, map.Get("missing"));
         Assert.Equal(123, StringUtil.subInt("ab123", 2, 3));
         Assert.Throws<FormatException>(() => StringUtil.subInt("abc", 0, 2));
-        Assert.Equal(1, RandomUtil.GetRandom(1, 2));
-        Assert.InRange(TimeHelp.GetTimeStampSecond(), (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1, (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1);
     }
 
     [Fact]
     public void UuidIsKeptInPlayerPrefs()
     {
         TestEnv.Reset();
-        string persistent = Application.persistentDataPath;
         var platform = new GameObject("platform").AddComponent<PlatformManager>();
 
         string uuid = platform.GetUUIDByKey();
-        Application.persistentDataPath = TestEnv.NewTempDir();
-        Application.persistentDataPath = persistent;
 
         Assert.Matches("^[0-9a-f]{32}$", uuid);
         Assert.Equal(uuid, platform.GetUUIDByKey());

@@ -10,7 +10,7 @@ namespace DG.Tweening
     public enum LoopType { Restart, Yoyo, Incremental }
     public enum LogBehaviour { Default, Verbose, ErrorsOnly }
     public delegate T DOGetter<out T>();
-    public delegate void DOSetter<in T>(T pNewValue);
+    public delegate void DOSetter<in T>(T value);
     public interface IDOTweenInit { }
 
     public abstract class Tween
@@ -95,7 +95,7 @@ namespace DG.Tweening
         static readonly List<Tween> running = new List<Tween>();
         static bool hooked;
 
-        public static IDOTweenInit Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null) { return null; }
+        public static IDOTweenInit Init(bool recycle, bool safeMode, LogBehaviour logging) { return null; }
 
         public static Sequence Sequence() { return Play(new Sequence()); }
 

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace FairyGUI
 {
-    public enum ObjectType { Image, Graph, Text, Group, Component, Button, Label, ProgressBar, Slider, List, ComboBox, Loader }
+    public enum ObjectType { Component }
     public delegate void ListItemRenderer(int index, GObject item);
     public delegate void PlayCompleteCallback();
 
@@ -132,7 +132,7 @@ namespace FairyGUI
         public void SetChildIndex(GObject child, int index)
         {
             int old = children.IndexOf(child);
-            if (old < 0) throw new ArgumentException("Not a child of this container");
+            if (old < 0) throw new ArgumentException("the object is not in this component");
             children.RemoveAt(old);
             children.Insert(Math.Max(0, Math.Min(index, children.Count)), child);
         }
@@ -158,7 +158,7 @@ namespace FairyGUI
         public int selectedIndex
         {
             get { return pages.Count == 0 ? -1 : index; }
-            set { if (value < -1 || value >= pages.Count) throw new Exception("Invalid selected index " + value); index = value; }
+            set { if (value < -1 || value >= pages.Count) throw new Exception("this controller has no page " + value); index = value; }
         }
         public string selectedPage
         {
@@ -281,23 +281,6 @@ namespace FairyGUI
 
     public static class UIObjectFactory
     {
-        public static GObject NewObject(ObjectType type)
-        {
-            switch (type)
-            {
-                case ObjectType.Image: return new GImage();
-                case ObjectType.Graph: return new GGraph();
-                case ObjectType.Text: return new GTextField();
-                case ObjectType.Group: return new GGroup();
-                case ObjectType.Button: return new GButton();
-                case ObjectType.Label: return new GLabel();
-                case ObjectType.ProgressBar: return new GProgressBar();
-                case ObjectType.Slider: return new GSlider();
-                case ObjectType.List: return new GList();
-                case ObjectType.ComboBox: return new GComboBox();
-                case ObjectType.Loader: return new GLoader();
-                default: return new GComponent();
-            }
-        }
+        public static GObject NewObject(ObjectType type) { return new GComponent(); }
     }
 }

@@ -29,7 +29,7 @@ namespace FairyGUI
             var found = packages.FirstOrDefault(p => p.assetPath == assetPath);
             if (found != null) return found;
             var asset = Resources.Load<TextAsset>(assetPath + "_fui");
-            if (asset == null) throw new Exception("FairyGUI: Cannot load ui package in '" + assetPath + "'");
+            if (asset == null) throw new Exception("no package description at " + assetPath);
             return Add(asset.bytes, assetPath);
         }
 
@@ -39,7 +39,7 @@ namespace FairyGUI
         public static UIPackage AddPackage(AssetBundle desc, AssetBundle res)
         {
             byte[] bytes = desc.LoadAllAssets().OfType<TextAsset>().FirstOrDefault(t => t.name.EndsWith("_fui"))?.bytes;
-            if (bytes == null) throw new Exception("FairyGUI: no package description in " + desc.name);
+            if (bytes == null) throw new Exception("no package description in bundle " + desc.name);
             return Add(bytes, desc.name);
         }
 
@@ -56,7 +56,7 @@ namespace FairyGUI
         public static void RemovePackage(string packageIdOrName)
         {
             var pkg = packages.LastOrDefault(p => p.name == packageIdOrName || p.assetPath == packageIdOrName);
-            if (pkg == null) throw new Exception("FairyGUI: '" + packageIdOrName + "' is not a valid package id or name.");
+            if (pkg == null) throw new Exception("no package added with the id or name " + packageIdOrName);
             packages.Remove(pkg);
         }
 

@@ -2,7 +2,6 @@
 // so the client can be run and tested locally. It binds loopback addresses only and runs until killed.
 //
 // Usage: mono Server.exe [http=PORT] [tcp=PORT] [version=VALUE] [files=DIR]
-//        (each also accepted as --http PORT, --tcp PORT, --version VALUE, --files DIR)
 //   http     HTTP port on 127.0.0.1 (default 8080)
 //   tcp      TCP game-server port on 127.0.0.1 and localhost's own loopback address, e.g. ::1 (default 10000)
 //   version  value answered to the version check (default 1.0.0_0_0)
@@ -27,20 +26,17 @@ static class Program
     static void Main(string[] args)
     {
         int httpPort = 8080, tcpPort = 10000;
-        for (int i = 0; i < args.Length; i++)
+        foreach (string arg in args)
         {
-            string name = args[i].TrimStart('-'), value;
-            int eq = name.IndexOf('=');
-            if (eq >= 0) { value = name.Substring(eq + 1); name = name.Substring(0, eq); }
-            else if (i + 1 < args.Length) value = args[++i];
-            else throw new ArgumentException("missing value for " + args[i]);
+            int eq = arg.IndexOf('=');
+            string name = eq < 0 ? arg : arg.Substring(0, eq), value = arg.Substring(eq + 1);
             switch (name)
             {
                 case "http": httpPort = int.Parse(value); break;
                 case "tcp": tcpPort = int.Parse(value); break;
                 case "version": version = value; break;
                 case "files": files = Path.GetFullPath(value); break;
-                default: throw new ArgumentException("unknown option " + args[i]);
+                default: throw new ArgumentException("unknown option " + arg);
             }
         }
 

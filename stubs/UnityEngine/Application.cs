@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXEditor, WindowsEditor, Android, LinuxPlayer, LinuxEditor, WebGLPlayer }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public static class SleepTimeout { public const int NeverSleep = -1; }
 
@@ -142,11 +142,11 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type;
-        public RequireComponent(Type requiredComponent) { m_Type = requiredComponent; }
+        public Type type;
+        public RequireComponent(Type type) { this.type = type; }
     }
 
-    public enum KeyCode { None = 0, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276 }
+    public enum KeyCode { None, UpArrow, DownArrow, RightArrow, LeftArrow }
 }
 
 namespace UnityEngine.SceneManagement

@@ -14,7 +14,7 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromFile(string path)
         {
-            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+            if (!File.Exists(path)) { Debug.LogError("no bundle file at " + path); return null; }
             AssetBundle bundle = LoadFromMemory(File.ReadAllBytes(path));
             if (bundle != null) bundle.name = Path.GetFileName(path);
             return bundle;
@@ -37,7 +37,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogError("Failed to decompress data for the AssetBundle: " + e.Message);
+                Debug.LogError("bundle data is not a zip: " + e.Message);
                 return null;
             }
         }
@@ -53,8 +53,6 @@ namespace UnityEngine
             if (entries.ContainsKey(name)) return entries.Keys.First(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase));
             return entries.Keys.FirstOrDefault(k => string.Equals(Path.GetFileNameWithoutExtension(k), name, StringComparison.OrdinalIgnoreCase));
         }
-
-        internal byte[] Entry(string name) { string key = Find(name); return key == null ? null : entries[key]; }
 
         public Object LoadAsset(string name) { return LoadAsset(name, null); }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }

@@ -27,7 +27,7 @@ namespace UnityEngine.Networking
             {
                 string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url.Split('?')[0];
                 if (File.Exists(path)) { job.data = File.ReadAllBytes(path); job.code = 200; }
-                else { job.connectionError = true; job.error = "Cannot connect to destination host"; }
+                else { job.connectionError = true; job.error = "no file at " + path; }
                 job.done = true;
                 return job;
             }
@@ -53,12 +53,12 @@ namespace UnityEngine.Networking
             catch (WebException e) when (e.Response is HttpWebResponse resp)
             {
                 Read(resp);
-                error = "HTTP/1.1 " + code + " " + resp.StatusDescription;
+                error = "HTTP status " + code;
             }
             catch (Exception e)
             {
                 connectionError = true;
-                error = e is WebException w && w.Status == WebExceptionStatus.ConnectFailure ? "Cannot connect to destination host" : e.Message;
+                error = e.Message;
             }
             done = true;
         }
@@ -87,7 +87,6 @@ namespace UnityEngine.Networking
         public string url, method;
         public DownloadHandler downloadHandler;
         public UploadHandler uploadHandler;
-        public CertificateHandler certificateHandler;
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
@@ -180,7 +179,7 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine
 {
-    public enum AudioType { UNKNOWN = 0, MPEG = 13 }
+    public enum AudioType { UNKNOWN, MPEG }
 
     public class WWW : IDisposable
     {
@@ -192,8 +191,7 @@ namespace UnityEngine
         public bool isDone { get { return job.done; } }
         public byte[] bytes { get { return isDone ? job.data : null; } }
         public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
-        /// <summary>Null on success; a status line such as "404 Not Found", or the connection error.</summary>
-        public string error { get { return !isDone ? null : job.connectionError ? job.error : job.error?.Substring("HTTP/1.1 ".Length); } }
+        public string error { get { return isDone ? job.error : null; } }
         public void Dispose() { }
     }
 

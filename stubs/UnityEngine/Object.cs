@@ -27,7 +27,7 @@ namespace UnityEngine
         /// <summary>A copy of an asset; GameObjects and components copy their whole tree into the scene.</summary>
         public static T Instantiate<T>(T original) where T : Object
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original == null) throw new ArgumentException("Instantiate was given no object");
             if (original is GameObject go) return go.Clone(null) as T;
             if (original is Component c)
             {
@@ -92,7 +92,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (GetComponent(req.m_Type) == null) AddComponent(req.m_Type);
+                if (GetComponent(req.type) == null) AddComponent(req.type);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
