@@ -156,6 +156,11 @@ public abstract class BasePrefab : PrefabObject
         
         visible = true;
         OnShown();
+        if (this.showComFun != null)
+        {
+            this.showComFun();
+            this.showComFun = null;
+        }
     }
 
     /// <summary>

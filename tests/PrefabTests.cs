@@ -32,7 +32,8 @@ public class PrefabTests
         view.AddPrefab("ball");
         view.AddPrefab("ball");
 
-        view.Show();
+        int shownCalls = 0;
+        view.ShowData("data", () => shownCalls++);
         Assert.Equal(2, view.loadingWin.resSize);
         Assert.True(view.isInit);
         Assert.Equal(new[] { 1, 1 }, new[] { view.inits, view.shown });
@@ -47,6 +48,7 @@ public class PrefabTests
         view.Show();
         Assert.True(view.visible);
         Assert.Equal(2, view.shown);
+        Assert.Equal(1, shownCalls);
 
         GameObject pane = view.ui.gameObject;
         view.Dispose();
