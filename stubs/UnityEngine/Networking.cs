@@ -1,10 +1,11 @@
 // Stand-in for Unity's web requests (UnityWebRequest, WWW, WWWForm and their handlers). They do real
-// HTTP through .NET, each on its own background thread, or read a local path; coroutines poll isDone.
+// HTTP over a socket, each on its own background thread, or read a local path; coroutines poll isDone.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using UnityEngine.Networking;
@@ -35,25 +36,27 @@ namespace UnityEngine.Networking
             return job;
         }
 
+        /// <summary>HTTP/1.1 over a socket with blocking calls only: Mono's HttpWebRequest waits on ThreadPool
+        /// threads, which SocketClient's connect needs as well.</summary>
         void Run(string url, string method, byte[] body, IDictionary<string, string> headers)
         {
             try
             {
-                var req = (HttpWebRequest)WebRequest.Create(url);
-                req.Method = method;
-                foreach (var h in headers ?? new Dictionary<string, string>())
+                var uri = new Uri(url);
+                using (var tcp = new TcpClient(uri.Host, uri.Port))
                 {
-                    if (string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) req.ContentType = h.Value;
-                    else try { req.Headers[h.Key] = h.Value; } catch (ArgumentException) { }
+                    Stream s = tcp.GetStream();
+                    if (uri.Scheme == Uri.UriSchemeHttps) { var ssl = new SslStream(s); ssl.AuthenticateAsClient(uri.Host); s = ssl; }
+                    bool send = body != null && method != "GET";
+                    var head = new StringBuilder(method + " " + uri.PathAndQuery + " HTTP/1.1\r\nHost: " + uri.Authority + "\r\nConnection: close\r\n");
+                    foreach (var h in headers ?? new Dictionary<string, string>()) head.Append(h.Key + ": " + h.Value + "\r\n");
+                    if (send) head.Append("Content-Length: " + body.Length + "\r\n");
+                    byte[] bytes = Encoding.UTF8.GetBytes(head.Append("\r\n").ToString());
+                    s.Write(bytes, 0, bytes.Length);
+                    if (send) s.Write(body, 0, body.Length);
+                    Read(s);
                 }
-                if (body != null && method != "GET")
-                    using (var s = req.GetRequestStream()) s.Write(body, 0, body.Length);
-                using (var resp = (HttpWebResponse)req.GetResponse()) Read(resp);
-            }
-            catch (WebException e) when (e.Response is HttpWebResponse resp)
-            {
-                Read(resp);
-                error = "HTTP status " + code;
+                if (code >= 400) error = "HTTP status " + code;
             }
             catch (Exception e)
             {
@@ -63,17 +66,39 @@ namespace UnityEngine.Networking
             done = true;
         }
 
-        void Read(HttpWebResponse resp)
+        /// <summary>The status line and headers, then the body: chunked, Content-Length bytes, or up to the close.</summary>
+        void Read(Stream s)
         {
-            code = (long)resp.StatusCode;
-            total = resp.ContentLength;
-            var ms = new MemoryStream();
-            using (var s = resp.GetResponseStream())
+            code = long.Parse(Line(s).Split(' ')[1]);
+            bool chunked = false;
+            for (string line; (line = Line(s)) != "";)
             {
-                var buf = new byte[16384];
-                for (int n; (n = s.Read(buf, 0, buf.Length)) > 0; received += n) ms.Write(buf, 0, n);
+                string name = line.Split(':')[0].Trim().ToLowerInvariant(), value = line.Substring(line.IndexOf(':') + 1).Trim();
+                if (name == "content-length") total = long.Parse(value);
+                if (name == "transfer-encoding") chunked = value.ToLowerInvariant() == "chunked";
             }
+            var ms = new MemoryStream();
+            if (!chunked) Copy(s, ms, total);
+            else for (long size; (size = Convert.ToInt64(Line(s).Split(';')[0], 16)) > 0; Line(s)) Copy(s, ms, size);
             data = ms.ToArray();
+        }
+
+        /// <summary>Copies count bytes, or all up to the close when count is negative.</summary>
+        void Copy(Stream s, Stream to, long count)
+        {
+            var buf = new byte[16384];
+            for (int n; count != 0 && (n = s.Read(buf, 0, count < 0 ? buf.Length : (int)Math.Min(buf.Length, count))) > 0; received += n)
+            {
+                to.Write(buf, 0, n);
+                if (count > 0) count -= n;
+            }
+        }
+
+        static string Line(Stream s)
+        {
+            var bytes = new List<byte>();
+            for (int c; (c = s.ReadByte()) >= 0 && c != '\n';) bytes.Add((byte)c);
+            return Encoding.UTF8.GetString(bytes.ToArray()).TrimEnd('\r');
         }
 
         internal float Progress { get { return done ? 1 : total > 0 ? (float)received / total : 0; } }
