@@ -97,6 +97,7 @@ public class LoaderBytesVO
 			}
 			else
 			{
+                www.Dispose();
                 Load();
             }
         }
@@ -129,7 +130,7 @@ public class LoaderBytesVO
                     }
                     else
                     {
-                        data = DownloadHandlerAssetBundle.GetContent(www);
+                        data = AssetBundle.LoadFromMemory(www.downloadHandler.data);
                     }
                 }
                 else if (path.IndexOf(".unity3d") > 0 && path.IndexOf(".manifest") < 0)
@@ -142,7 +143,7 @@ public class LoaderBytesVO
                     }
                     else
                     {
-                        asset = DownloadHandlerAssetBundle.GetContent(www);
+                        asset = AssetBundle.LoadFromMemory(www.downloadHandler.data);
                     }
 
                     if (asset != null && !asset.isStreamedSceneAssetBundle)

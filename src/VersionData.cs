@@ -28,6 +28,6 @@ public class VersionData
 
         vrsion = "v0.0.3";
         androidFileUrl = "https://statics.game.example/ourhome/AndroidOutput/" + vrsion + "/";
-        iosFileUrl = "http://statics.game.example/ourhome/IOSOutput/" + vrsion + "/";
+        iosFileUrl = "https://statics.game.example/ourhome/IOSOutput/" + vrsion + "/";
     }
 }

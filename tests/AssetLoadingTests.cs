@@ -50,6 +50,10 @@ public class AssetLoadingTests
             LoaderBytesVO.Load(url + "model@box.unity3d", "box", typeof(GameObject), vo => box = vo);
             Assert.True(TestEnv.Until(() => box != null));
             Assert.Equal("box", ((GameObject)box.data).name);
+            LoaderBytesVO star = null;
+            LoaderBytesVO.Load(url + "icon@star.unity3d", "star", typeof(AssetBundle), vo => star = vo);
+            Assert.True(TestEnv.Until(() => star != null));
+            Assert.IsType<AssetBundle>(star.data);
         }
     }
 
@@ -74,6 +78,9 @@ public class AssetLoadingTests
             AssetMgr.LoadModel("model@box.unity3d", models.Add);
             Assert.Equal(3, models.Count);
             Assert.True(models.TrueForAll(m => m == models[0]) && models[0].GetPrefab().name == "box");
+            AssetMgr.ClearModel();
+            AssetMgr.LoadModel("model@box.unity3d", models.Add);
+            Assert.True(TestEnv.Until(() => models.Count == 4));
 
             var gloader = new GLoader();
             AssetMgr.LoadAndSetSprite("icon@star.unity3d", gloader);

@@ -142,7 +142,7 @@ public class HotUpdateTests
             Stop(enter);
 
             TestEnv.Reset();
-            site.WriteList();
+            site.WriteList("0.9.9");
             Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
             enter = Start(server, log, "资源更新列表");
             Assert.True(TestEnv.Until(() => ResWin.GetChild("sureUpdateWindow").visible));
@@ -184,6 +184,11 @@ public class HotUpdateTests
             int local = log.Lines.Count;
             Stop(Start(server, log, "hot onMessage OnResAllUpdateComMsg"));
             Assert.Equal(3, log.Lines.Skip(local).Count(l => l.StartsWith("LoadDataPath==")));
+
+            TestEnv.Reset();
+            File.Delete(Path.Combine(site.Dir, "Server.xml"));
+            Stop(Start(server, log, "hot onMessage OnResAllUpdateComMsg"));
+            Assert.True(log.Has("加载网络Server.xml出错"));
         }
 
         string data = TestEnv.CopyAssets();

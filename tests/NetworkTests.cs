@@ -193,7 +193,7 @@ public class NetworkTests
         }
     }
 
-    /// <summary>An HTTP peer on loopback answering each request with its method, path and body; /missing is 404.</summary>
+    /// <summary>An HTTP peer on loopback answering each request with its method, path, body and a POST's content type; /missing is 404.</summary>
     sealed class EchoServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
@@ -213,7 +213,7 @@ public class NetworkTests
                         HttpListenerContext ctx = listener.GetContext();
                         Interlocked.Increment(ref Requests);
                         string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                        byte[] answer = Encoding.UTF8.GetBytes(ctx.Request.HttpMethod + " " + ctx.Request.RawUrl + " " + body);
+                        byte[] answer = Encoding.UTF8.GetBytes(ctx.Request.HttpMethod + " " + ctx.Request.RawUrl + " " + body + (ctx.Request.HttpMethod == "POST" ? " " + ctx.Request.ContentType : ""));
                         ctx.Response.StatusCode = ctx.Request.RawUrl == "/missing" ? 404 : 200;
                         ctx.Response.OutputStream.Write(answer, 0, answer.Length);
                         ctx.Response.Close();
@@ -233,6 +233,9 @@ public class NetworkTests
         var http = new GameObject("http").AddComponent<HttpManager>();
         TestEnv.Frames(1);
         string closed = "http://127.0.0.1:" + ServerProcess.FreePort() + "/";
+        var stall = new TcpListener(IPAddress.Loopback, 0);
+        stall.Start();
+        string silent = "http://127.0.0.1:" + ((IPEndPoint)stall.LocalEndpoint).Port + "/";
         using (var echo = new EchoServer())
         {
             var got = new Dictionary<string, string>();
@@ -246,14 +249,18 @@ public class NetworkTests
             HttpManager.mgr.HttpRequest(1, closed, new Dictionary<string, string>(), (state, body) => got["rclosed"] = state);
             HttpManager.mgr.GetWWWByHttp(echo.Url + "w", (url, body) => got["www"] = body);
             HttpManager.mgr.HttpDownload(echo.Url + "icon.png", "dl", keep);
-            Assert.True(TestEnv.Until(() => got.Count == 9));
+            HttpManager.mgr.HttpGet(silent, "slowget", keep, null, 0.2f, false);
+            HttpManager.mgr.HttpPost(silent, "slowpost", keep, null, new Dictionary<object, object>(), 0.2f, false);
+            Assert.True(TestEnv.Until(() => got.Count == 11));
+            Assert.Contains("请求超时", got["slowget"]);
+            Assert.Contains("请求超时", got["slowpost"]);
 
             Assert.Equal("GET /get ", got["get"]);
             Assert.Equal("HTTP status 404", got["missing"]);
             Assert.False(string.IsNullOrEmpty(got["refused"]));
-            Assert.Equal("POST /post post=post", got["post"]);
+            Assert.Equal("POST /post post=post application/x-www-form-urlencoded", got["post"]);
             Assert.Equal("1GET /q?a=1&b=2 ", got["rget"]);
-            Assert.Equal("1POST /p a=1&b=2", got["rpost"]);
+            Assert.Equal("1POST /p a=1&b=2 application/x-www-form-urlencoded;charset=utf-8", got["rpost"]);
             Assert.Equal("0", got["rclosed"]);
             Assert.Equal("GET /w ", got["www"]);
             string file = Util.DataPath + Util.md5(echo.Url + "icon.png");
@@ -266,6 +273,7 @@ public class NetworkTests
             Assert.True(got.ContainsKey("dl"));
             Assert.Equal(requests, echo.Requests);
         }
+        stall.Stop();
         UnityEngine.Object.Destroy(http.gameObject);
         TestEnv.Frames(1);
     }

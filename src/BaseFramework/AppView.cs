@@ -148,7 +148,10 @@ namespace BaseFramework {
         }
         void OnDestroy()
         {
-
+            if (luaOnDestroy != null)
+            {
+                luaOnDestroy();
+            }
         }
 
         /// <summary>
@@ -266,7 +269,10 @@ namespace BaseFramework {
                 str = "";
             }
 
-            luaOnMessage("SdkMessage", str);
+            if (luaOnMessage != null)
+            {
+                luaOnMessage("SdkMessage", str);
+            }
         }
         public override void OnMessage(IMessage message)
         {

@@ -177,13 +177,13 @@ namespace BaseFramework
             return ab;
         }
         /// <summary>
-        /// fileName is used both as the bundle path and as the asset name. An asset comes back only
-        /// if the load has already finished; otherwise the result is null.
+        /// fileName is used both as the bundle path and as the asset name. Reading req.assetBundle
+        /// finishes the load within this call; null when there is no such bundle.
         /// </summary>
         public override T LoadAssetAsync<T>(string fileName)
         {
             AssetBundleCreateRequest req = AssetBundle.LoadFromFileAsync(FileUtils.getPath(fileName));
-            if (req.isDone)
+            if (req.assetBundle != null)
             {
                 return req.assetBundle.LoadAsset<T>(fileName);
             }

@@ -375,6 +375,10 @@ namespace BaseFramework
                                     int Rint = 0;
                                     int.TryParse(Lversions[i], out Lint);
                                     int.TryParse(Rversions[i], out Rint);
+                                    if (Rint < Lint)
+                                    {
+                                        break;
+                                    }
                                     if (Rint > Lint && AppConst.AppQd != "qx")
                                     {
                                         if (isLua)
@@ -710,6 +714,7 @@ namespace BaseFramework
                     else
                     {
                         Debug.Log("找不到 Server.xml");
+                        LoadLua();
                     }
                 }
                 else
@@ -730,6 +735,7 @@ namespace BaseFramework
         static void LoadXmlError2(LoaderBytesVO loader)
         {
             Debug.Log("加载网络Server.xml出错" + loader);
+            LoadLua();
         }
 
         private static void LoadLua()
@@ -960,6 +966,7 @@ namespace BaseFramework
             {
                 funList[i](loaderBytesVO);
             }
+            modelComFunDic.Remove(resName);
         }
 
         public static void ClearModel()

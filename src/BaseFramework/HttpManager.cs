@@ -63,6 +63,7 @@ namespace BaseFramework
                 callback(cmd, response);
 
             }
+            www.Dispose();
         }
         /// <summary>
         /// With showWait, FairyGUI's modal wait overlay stays up until the request ends. The
@@ -91,7 +92,6 @@ namespace BaseFramework
                 www = new WWW(url);
             }
             var timer = 0f;
-            yield return www;
             while (!www.isDone)
             {
                 if (timer > timeout)
@@ -99,7 +99,8 @@ namespace BaseFramework
                     string errorContent = "{\"error\":{\"code\":11112,\"message\":\"请求超时\",\"title\":\"\",\"type\":1},\"success\":false}";
                     GRoot.inst.CloseModalWait();
                     callback(cmd, errorContent);
-                    break;
+                    www.Dispose();
+                    yield break;
                 }
                 timer += UnityEngine.Time.deltaTime;
                 yield return null;
@@ -113,6 +114,7 @@ namespace BaseFramework
                     GRoot.inst.CloseModalWait();
                 }
                 callback(cmd, www.error);
+                www.Dispose();
                 yield break;
             }
             // The overlay closes before the callback, so an exception thrown in the callback
@@ -123,6 +125,7 @@ namespace BaseFramework
 
             }
             callback(cmd, www.text);
+            www.Dispose();
         }
         /// <summary>
         /// Same contract as HttpGet. postdata must not be null, and an empty dictionary is changed
@@ -164,7 +167,6 @@ namespace BaseFramework
                 www = new WWW(url, form);
             }
             var timer = 0f;
-            yield return www;
             while (!www.isDone)
             {
                 if (timer > timeout)
@@ -172,7 +174,8 @@ namespace BaseFramework
                     string errorContent = "{\"error\":{\"code\":11112,\"message\":\"请求超时\",\"title\":\"\",\"type\":1},\"success\":false}";
                     GRoot.inst.CloseModalWait();
                     callback(cmd, errorContent);
-                    break;
+                    www.Dispose();
+                    yield break;
                 }
                 timer += UnityEngine.Time.deltaTime;
                 yield return null;
@@ -184,6 +187,7 @@ namespace BaseFramework
                     GRoot.inst.CloseModalWait();
                 }
                 callback(cmd, www.error);
+                www.Dispose();
                 yield break;
             }
             if (showWait)
@@ -192,6 +196,7 @@ namespace BaseFramework
 
             }
             callback(cmd, www.text);
+            www.Dispose();
         }
         /// <summary>
         /// The callback's first argument is the URL. A null URL starts nothing and never calls
@@ -213,6 +218,7 @@ namespace BaseFramework
                 {
                     callback(url, www.downloadHandler.text);
                 }
+                www.Dispose();
             }
         }
         /// <summary>
@@ -257,7 +263,7 @@ namespace BaseFramework
             string str2 = str;
             byte[] ste = System.Text.Encoding.UTF8.GetBytes(str2.ToString());
             UnityWebRequest request = MakeWebRequest(url, "POST");
-            request.SetRequestHeader("Content-Type", "application/json;charset=utf-8");
+            request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
             request.uploadHandler = new UploadHandlerRaw(ste);
             request.downloadHandler = new DownloadHandlerBuffer();
             yield return request.SendWebRequest();
@@ -282,6 +288,7 @@ namespace BaseFramework
                     callback("1", retstr);
                 }
             }
+            request.Dispose();
         }
 
         IEnumerator RequestGET(string url, Dictionary<string, string> get, Action<string, string> callback)
@@ -330,6 +337,7 @@ namespace BaseFramework
                     callback("1", retstr);
                 }
             }
+            request.Dispose();
         }
         /// <summary>
         /// The request comes back with no upload or download handler, so callers attach both.

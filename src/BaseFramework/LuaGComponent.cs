@@ -117,6 +117,7 @@ namespace BaseFramework
                     obj.Dispose();
                 }
             }
+            childMap.Clear();
         }
         #endregion
     }

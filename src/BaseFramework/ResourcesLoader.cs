@@ -31,13 +31,12 @@ namespace BaseFramework
         }
 
         /// <summary>
-        /// Returns the asset only if the request completes within this call. Otherwise it returns
-        /// null and the load keeps running.
+        /// Reading req.asset finishes the load within this call; null when nothing matches.
         /// </summary>
         public override T LoadAssetAsync<T>(string fileName)
         {
             ResourceRequest req = Resources.LoadAsync<T>(FileUtils.getLocalPath(fileName));
-            if (req.isDone)
+            if (req.asset != null)
             {
                 return (T)req.asset;
             }

@@ -173,7 +173,11 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
-        public static AssetBundle GetContent(UnityWebRequest www) { return www.downloadHandler.data == null ? null : AssetBundle.LoadFromMemory(www.downloadHandler.data); }
+        public static AssetBundle GetContent(UnityWebRequest www)
+        {
+            if (!(www.downloadHandler is DownloadHandlerAssetBundle)) throw new InvalidOperationException("the request's download handler is not a DownloadHandlerAssetBundle");
+            return www.downloadHandler.data == null ? null : AssetBundle.LoadFromMemory(www.downloadHandler.data);
+        }
     }
 
     public abstract class UploadHandler
