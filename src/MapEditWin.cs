@@ -460,7 +460,9 @@ public class MapEditWin : Window
 
 
             // The loop runs in reverse so that RemoveAt does not shift indices that have not been
-            // visited yet.
+            // visited yet. Elements of the layers above move down one layer, so that their numbers
+            // still match the child indices; their new keys are buffered as in the up and down moves.
+            Dictionary<string, GComponent> tempDic = new Dictionary<string, GComponent>();
             for (int i = MapEditMgr.cMapVO.elementArr.Count - 1; i >= 0; i--)
             {
                 if (MapEditMgr.cMapVO.elementArr[i].layers == showList.selectedIndex)
@@ -471,7 +473,21 @@ public class MapEditWin : Window
                     }
                     MapEditMgr.cMapVO.elementArr.RemoveAt(i);
                 }
+                else if (MapEditMgr.cMapVO.elementArr[i].layers > showList.selectedIndex)
+                {
+                    GComponent component = null;
+                    if (MapEditMgr.elementDic.TryGetValue(MapEditMgr.cMapVO.elementArr[i].getKey(), out component))
+                    {
+                        MapEditMgr.elementDic.Remove(MapEditMgr.cMapVO.elementArr[i].getKey());
+                    }
+                    MapEditMgr.cMapVO.elementArr[i].layers--;
+                    if (component != null)
+                    {
+                        tempDic[MapEditMgr.cMapVO.elementArr[i].getKey()] = component;
+                    }
+                }
             }
+            SetElemntMap(tempDic);
 
 
 
@@ -566,6 +582,7 @@ public class MapEditWin : Window
         GList showList = tiledList.GetChild("list").asList;
         GComboBox comboBox = tiledList.GetChild("comboBox").asComboBox;
         comboBox.visibleItemCount = dic.Keys.Count;
+        comboBox.items = new string[dic.Keys.Count];
         comboBox.onChanged.Clear();
         comboBox.onChanged.Add(() =>
         {
@@ -576,9 +593,9 @@ public class MapEditWin : Window
         int num = 0;
         foreach (KeyValuePair<string, List<string>> t in dic)
         {
-            // The first group becomes the default only when nothing is selected yet. A selection
-            // from an earlier map is kept.
-            if (cTitleList == null)
+            // The first group becomes the default, as the combo box shows, so that no names from an
+            // earlier map are kept.
+            if (num == 0)
             {
                 cTitleList = t.Value;
             }
@@ -586,6 +603,9 @@ public class MapEditWin : Window
             num++;
         }
         comboBox.selectedIndex = 0;
+        // No tile is chosen until one is clicked in the new palette.
+        cSelectTitle = null;
+        showList.selectedIndex = -1;
         showList.onClickItem.Clear();
         showList.onClickItem.Add(() =>
         {
@@ -622,6 +642,7 @@ public class MapEditWin : Window
         infoWin.GetChild("hTxt").asTextField.text = cMapVO.numHeight.ToString();
 
 
+        infoWin.GetChild("showButton").asCom.onClick.Clear();
         infoWin.GetChild("showButton").asCom.onClick.Add(() =>
         {
             if (infoWin.GetController("showType").selectedIndex == 0)
@@ -852,8 +873,8 @@ public class MapEditWin : Window
 
 
 
-        // Layer containers are created only for layers that have elements. They are then added by
-        // index from 0 to Count-1, so this expects the layer numbers to run from 0 with no gaps.
+        // Layer containers are created here for layers that have elements. They are then added by
+        // index from 0, with empty containers for the layers in between that have none.
         Dictionary<int, GComponent> levelDic = new Dictionary<int, GComponent>();
         for (int i = 0; i < vo.elementArr.Count; i++)
         {
@@ -882,6 +903,13 @@ public class MapEditWin : Window
         }
         for (int i = 0; i < levelDic.Count; i++)
         {
+            // A layer left without elements gets an empty container. It counts towards
+            // levelDic.Count, so the loop goes on up to the highest layer.
+            if (!levelDic.ContainsKey(i))
+            {
+                levelDic[i] = UIPackage.CreateObject("MapEdit", "BoxWin").asCom;
+                levelDic[i].SetSize(elementWin.width, elementWin.height);
+            }
             elementWin.AddChild(levelDic[i]);
         }
         // A map with no elements still gets one empty layer, so layer selection always has a

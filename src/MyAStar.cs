@@ -137,7 +137,7 @@ public class MyAStar : MonoBehaviour
 
     public List<Vector3> FindPath(Vector3 startPos, Vector3 endPos)
     {
-        return FindPath(int.Parse(startPos.x.ToString()), int.Parse(startPos.y.ToString()), int.Parse(endPos.x.ToString()), int.Parse(endPos.y.ToString()));
+        return FindPath((int)startPos.x, (int)startPos.y, (int)endPos.x, (int)endPos.y);
     }
 
     public List<Vector3> FindPath(int startPosX, int startPosY, int endPosX, int endPosY)
@@ -192,7 +192,7 @@ public class MyAStar : MonoBehaviour
             {
                 if (openList[i].f <= tempNode.f)
                 {
-                    if (openList[i].h < tempNode.h)
+                    if (openList[i].f < tempNode.f || openList[i].h < tempNode.h)
                     {
                         tempNode = openList[i];
                     }

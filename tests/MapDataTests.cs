@@ -102,6 +102,10 @@ public class MapDataTests
             prev = p;
         }
         Assert.Contains(path, p => p.y == 4);
+        box = astar.CreateBoxArr(4, 4);
+        box[0][0] = box[2][1] = box[2][3] = box[3][3] = 1;
+        astar.SetData(box);
+        Assert.Equal(4, astar.FindPath(3, 1, 0, 1).Count);
         UnityEngine.Object.Destroy(astar.gameObject);
     }
 
@@ -113,6 +117,7 @@ public class MapDataTests
         var astar = NewAStar(box);
 
         Assert.Equal(2, astar.FindPath(0, 0, 1, 1).Count);
+        Assert.Equal(2, astar.FindPath(new Vector3(0.5f, 0), new Vector3(1, 1.5f)).Count);
         astar.IsOpenCorner = true;
         Assert.Equal(1, astar.FindPath(0, 0, 1, 1).Count);
 

@@ -9,7 +9,7 @@ public class MapEditorTests : System.IDisposable
     /// <summary>The editor's packages go, as when the editor program ends; Fairy/Public shares its name with the game's UI/Public.</summary>
     public void Dispose()
     {
-        foreach (string p in new[] { "Public", "MapTiled", "MapImage", "MapEdit", "Map_1" })
+        foreach (string p in new[] { "Public", "MapTiled", "MapImage", "MapEdit", "Map_1", "Map_2" })
             try { UIPackage.RemovePackage("Fairy/" + p); } catch (System.Exception) { }
     }
 
@@ -91,6 +91,10 @@ public class MapEditorTests : System.IDisposable
         Click(main, "mapList/openBtn");
         Assert.Equal("1", At(main, "infoWin/idTxt").text);
         Assert.Equal(1, MapEditMgr.cMapVO.boxArr[2][1]);
+
+        File.WriteAllText(Path.Combine(data, "Resources/Fairy/Map_2_fui.xml"), "<package name='Map_2'><component name='AllTiled'><group name='sand'/><image name='sand1' group='sand'/></component></package>");
+        NewMap(main, "2", "100", "100");
+        Assert.Equal("sand1", At(main, "tiledList/list/#0").text);
     }
 
     [Fact]
@@ -130,8 +134,17 @@ public class MapEditorTests : System.IDisposable
         Assert.Contains("0@5@2", MapEditMgr.elementDic.Keys);
         Click(main, "mapLevel/list/#0/showButton");
         Click(main, "mapLevel/delBtn");
-        Assert.Equal(new[] { "1@2@2" }, MapEditMgr.elementDic.Keys);
+        Assert.Equal(new[] { "0@2@2" }, MapEditMgr.elementDic.Keys);
         Assert.Equal(1, elementWin.numChildren);
+        Click(main, "mapLevel/addBtn");
+        Click(main, "mapLevel/list/#1");
+        Click(main, box + "4@2");
+        Page(main, "editType", 2);
+        Click(main, "mapLevel/list/#0");
+        Click(main, box + "2@2");
+        Click(main, "cxBt");
+        Click(main, "newMap/createBtn");
+        Assert.Equal(new[] { 0, 1 }, new[] { 0, 1 }.Select(i => elementWin.GetChildAt(i).asCom.numChildren));
 
         Page(main, "editType", 0);
         Page(main, "boxType", 1);
