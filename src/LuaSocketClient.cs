@@ -141,6 +141,7 @@ public class LuaSocketClient
     public void OnDestroy()
     {
         Close();
+        FairyGUI.Timers.inst.Remove(TimerUpdate);
     }
 
     public void Update()
@@ -152,7 +153,7 @@ public class LuaSocketClient
     }
 
     /// <summary>
-    /// Registered in the constructor with a 1-second interval.
+    /// Registered in the constructor with a 1-second interval; removed in OnDestroy.
     /// </summary>
     void TimerUpdate(object obj) {
         if (socketClient == null) {

@@ -319,8 +319,9 @@ public class SocketClient
     /// <param name="t_socket"></param>  
     private void ReceiveSorket(object t_socket)
     {
-        // Ends on a closed socket, a zero-byte read, a bad frame or any exception. Only a
-        // SocketException is reported, as "error_" plus its code, 0.5 s later.
+        // Ends on a closed socket, a zero-byte read, a bad frame or any exception. A zero-byte read
+        // (the server closed the connection) or a bad frame closes the socket and is reported as
+        // "onClose", a SocketException as "error_" plus its code, each 0.5 s later.
         while (true)
         {
             if (t_socket == null)
@@ -346,6 +347,10 @@ public class SocketClient
 
                 if (revNum <= 0)
                 {
+                    m_clientSocket.Close();
+                    FairyGUI.Timers.inst.Add(0.5f, 1, delegate (object param) {
+                        ConnectrRs("onClose");
+                    });
                     break;
                 }
                 if (rsByte == null)
@@ -364,10 +369,17 @@ public class SocketClient
                 }
                 catch (Exception err) {
                     Debug.LogWarning("解包出错" + err);
-                    // A parse error drops the partial frame and the queued messages, and ends this
-                    // thread.
-                    cDataBuff = null;
-                    m_RecvBuffQueue.Clear();
+                    // A parse error drops the partial frame and the queued messages, closes the
+                    // socket and ends this thread.
+                    lock (m_RecvLocker)
+                    {
+                        cDataBuff = null;
+                        m_RecvBuffQueue.Clear();
+                    }
+                    m_clientSocket.Close();
+                    FairyGUI.Timers.inst.Add(0.5f, 1, delegate (object param) {
+                        ConnectrRs("onClose");
+                    });
                     break;
                 }
 
@@ -400,8 +412,11 @@ public class SocketClient
                 {
                     Debug.LogWarning("网络出错" + err);
                 }
-                cDataBuff = null;
-                m_RecvBuffQueue.Clear();
+                lock (m_RecvLocker)
+                {
+                    cDataBuff = null;
+                    m_RecvBuffQueue.Clear();
+                }
                 break;
             }
         }
@@ -490,7 +505,8 @@ public class SocketClient
         var dataLen = BitConverter.ToInt32(lenByte, 0);
         int allMsgLen = checkData.Length;
 
-        // An out-of-range length throws. The receive thread then drops its buffers and stops.
+        // An out-of-range length throws. The receive thread then drops its buffers, closes the
+        // socket and stops.
         if (dataLen < 0 || dataLen > maxDataSize)
         {
             cDataBuff = null;
@@ -498,19 +514,20 @@ public class SocketClient
         }
 
         
+        if (checkData.Length < (dataLen + 10))
+        {
+            // The whole frame, header included, is kept and parsed again once more bytes
+            // arrive.
+            cDataBuff = checkData;
+            return;
+        }
+
         // Messages with cmdId 0 or less are not queued, but their bytes are still skipped.
         if (cmdId > 0)
         {
             ProtobufMsg temMsg = null;
             if (dataLen > 0)
             {
-                if (checkData.Length < (dataLen + 10))
-                {
-                    // The whole frame, header included, is kept and parsed again once more bytes
-                    // arrive.
-                    cDataBuff = checkData;
-                    return;
-                }
                 byte[] data = new byte[dataLen];
                 Array.Copy(checkData, 10, data, 0, dataLen);
                 temMsg = new ProtobufMsg(picoIndex, cmdId, data);
@@ -540,8 +557,11 @@ public class SocketClient
     public void Close()
     {
         // Runs even with no socket, and always reports "onClose".
-        cDataBuff = null;
-        m_RecvBuffQueue.Clear();
+        lock (m_RecvLocker)
+        {
+            cDataBuff = null;
+            m_RecvBuffQueue.Clear();
+        }
         if (m_socket != null)
         {
             if (ReceiveThread != null)
@@ -554,8 +574,8 @@ public class SocketClient
                 m_socket.Shutdown(SocketShutdown.Both);
                 // Waits 100 ms between shutdown and close, blocking the caller.
                 System.Threading.Thread.Sleep(100);
-                m_socket.Close();
             }
+            m_socket.Close();
           
             m_socket = null;
         }

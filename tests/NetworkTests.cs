@@ -114,16 +114,21 @@ public class NetworkTests
             Assert.Contains("onConnect", events);
 
             s.Send(Frame(1, 7, "ab").Concat(Frame(2, 8, "c")).ToArray());
-            byte[] split = Frame(3, 9, "xyz");
-            s.Send(split.Take(12).ToArray());
-            Thread.Sleep(100);
-            s.Send(split.Skip(12).ToArray());
-            s.Send(Frame(4, 0, "skip").Concat(Frame(5, 10, "")).ToArray());
+            foreach (byte[] split in new[] { Frame(3, 9, "xyz"), Frame(4, 0, "skip").Concat(Frame(5, 10, "")).ToArray() })
+            {
+                s.Send(split.Take(12).ToArray());
+                Thread.Sleep(100);
+                s.Send(split.Skip(12).ToArray());
+            }
             Thread.Sleep(500);
             client.ExtendsRecvFun();
             Assert.Equal(2, got.Count);
             client.ExtendsRecvFun();
             Assert.Equal(new[] { "1:7:ab", "2:8:c", "3:9:xyz", "5:10:-" }, got);
+            s.Close();
+            Assert.True(TestEnv.Until(() => !client.IsOpen() && events.Last() == "onClose"));
+            client.Reconnection();
+            s = peer.Accept();
 
             foreach (int bad in new[] { -1, SocketClient.maxDataSize + 1 })
             {
