@@ -244,7 +244,7 @@ public abstract class BaseFGUI : Window
             {
                 GameFGUI<LoadingUIWin>.instance.Hide();
             }
-            PrefabMgr.RemoveRes(obj.resName);
+            ReleaseLoaded();
         }
         else
         {
@@ -275,9 +275,9 @@ public abstract class BaseFGUI : Window
                 {
                     GameFGUI<LoadingUIWin>.instance.Hide();
                 }
-                // Disposed while loading: the package just added is removed and the chain stops,
-                // so no pane is created.
-                UIMgr.RemovePackage(obj.resName);
+                // Disposed while loading: what the chain added, the package just added included, is
+                // removed and the chain stops, so no pane is created.
+                ReleaseLoaded();
             }
             else
             {
@@ -337,11 +337,30 @@ public abstract class BaseFGUI : Window
         if (this.isDispose)
         {
             UIMgr.RemovePackage(obj.resName);
+            ReleaseLoaded();
         }
         else
         {
             CreatePane();
         }
+    }
+
+    /// <summary>
+    /// Disposed while loading: releases the prefabs and packages the chain has added (those before
+    /// prefabListIndex and packListIndex) and rewinds it, so the next Show loads both lists again.
+    /// </summary>
+    private void ReleaseLoaded()
+    {
+        for (int i = 0; i < this.prefabListIndex; i++)
+        {
+            PrefabMgr.RemoveRes(AppConst.PrefabsPath + this.prefabList[i]);
+        }
+        for (int i = 0; i < this.packListIndex; i++)
+        {
+            UIMgr.RemovePackage(AppConst.FguiPackPath + this.packList[i]);
+        }
+        this.packListIndex = 0;
+        this.prefabListIndex = 0;
     }
 
     private void CreatePane()
@@ -389,6 +408,7 @@ public abstract class BaseFGUI : Window
 
     public void SetTimerOut(float interval, TimerCallback callback)
     {
+        timerMap.Put(callback, true);
         Timers.inst.Add(interval, 1, callback);
     }
 
@@ -417,7 +437,7 @@ public abstract class BaseFGUI : Window
         
         if (!this.isInit)
         {
-            // Not yet built: the flag alone makes the pending load callbacks release what they
+            // Not yet built: the flag alone makes the pending load callback release what the chain
             // loaded.
             isDispose = true;
             return;

@@ -210,15 +210,15 @@ public abstract class BasePrefab : PrefabObject
         // RemoveRes can balance it.
         PrefabMgr.AddRes(obj.resName, obj);
 
-        // Disposed while loading: the bundle just added is released and the chain stops, so no
-        // pane is created.
+        // Disposed while loading: every prefab the chain counted, the one just added included, is
+        // released and the chain stops, so no pane is created.
         if (this.isDispose)
         {
             if (this.isShowLoading && this.loadingWin != null)
             {
                 this.loadingWin.Hide();
             }
-            PrefabMgr.RemoveRes(obj.resName);
+            ReleaseLoaded();
         }
         else
         {
@@ -263,11 +263,25 @@ public abstract class BasePrefab : PrefabObject
         if (this.isDispose)
         {
             PrefabMgr.RemoveRes(obj.resName);
+            ReleaseLoaded();
         }
         else
         {
             CreatePane();
         }
+    }
+
+    /// <summary>
+    /// Disposed while loading: releases the queued prefabs the chain has counted (those before
+    /// prefabListIndex) and rewinds it, so the next Show loads the whole list again.
+    /// </summary>
+    private void ReleaseLoaded()
+    {
+        for (int i = 0; i < this.prefabListIndex; i++)
+        {
+            PrefabMgr.RemoveRes(AppConst.PrefabsPath + this.prefabList[i]);
+        }
+        this.prefabListIndex = 0;
     }
 
     /// <summary>
@@ -316,10 +330,11 @@ public abstract class BasePrefab : PrefabObject
     }
 
     /// <summary>
-    /// Not recorded in timerMap, so Dispose does not cancel a pending timeout.
+    /// Recorded in timerMap, so Dispose cancels a pending timeout.
     /// </summary>
     public void SetTimerOut(float interval, TimerCallback callback)
     {
+        timerMap.Put(callback, true);
         Timers.inst.Add(interval, 1, callback);
     }
 
@@ -339,8 +354,8 @@ public abstract class BasePrefab : PrefabObject
         // never finished.
         prefabObjectMap.Clear();
 
-        // Not yet built: the flag alone makes the pending load callbacks release their bundle and
-        // stop.
+        // Not yet built: the flag alone makes the pending load callback release what the chain
+        // loaded and stop.
         if (!this.isInit)
         {
             this.isDispose = true;
@@ -402,6 +417,8 @@ public abstract class BasePrefab : PrefabObject
             {
                 return obj;
             }
+            // Destroyed: only a live child of that name is returned.
+            obj = null;
         }
         
         GameObject trans = ui.GetChild(name);

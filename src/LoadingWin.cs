@@ -61,10 +61,9 @@ public class LoadingWin : GameFGUI<LoadingWin>
     }
 
     /// <summary>
-    /// Hides the base Dispose without overriding it, so a call through a BaseFGUI reference skips
-    /// the timer removal here.
+    /// Overrides the base Dispose, so a call through a BaseFGUI reference removes the timer too.
     /// </summary>
-    public void Dispose()
+    public override void Dispose()
     {
         if (ui == null)
         {

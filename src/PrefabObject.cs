@@ -113,17 +113,16 @@ public class PrefabObject
 
     public void SetLocalRotationX(float x)
     {
-        // localRotation is a Quaternion, so its x, y and z are quaternion parts, not Euler angles,
-        // when they are passed back through Quaternion.Euler.
-        SetLocalRotation(new Vector3(x, this.transform.localRotation.y, this.transform.localRotation.z));
+        // The other two axes keep their Euler angles, read from the rotation's eulerAngles.
+        SetLocalRotation(new Vector3(x, this.transform.localRotation.eulerAngles.y, this.transform.localRotation.eulerAngles.z));
     }
     public void SetLocalRotationY(float y)
     {
-        SetLocalRotation(new Vector3(this.transform.localRotation.x, y, this.transform.localRotation.z));
+        SetLocalRotation(new Vector3(this.transform.localRotation.eulerAngles.x, y, this.transform.localRotation.eulerAngles.z));
     }
     public void SetLocalRotationZ(float z)
     {
-        SetLocalRotation(new Vector3(this.transform.localRotation.x, this.transform.localRotation.y, z));
+        SetLocalRotation(new Vector3(this.transform.localRotation.eulerAngles.x, this.transform.localRotation.eulerAngles.y, z));
     }
 
     public void SetLocalRotation(Vector3 v)
@@ -133,7 +132,7 @@ public class PrefabObject
 
     public void SetAllScale(float v)
     {
-        this.transform.localScale.Scale(new Vector3(v,v,v));
+        this.transform.localScale = new Vector3(v,v,v);
     }
 
     /// <summary>

@@ -53,6 +53,7 @@ public class ShowLogoWin : Window
             return;
         }
         base.Dispose();
+        ui = null;
         m_Instance = null;
         // The completion callback runs after the instance is cleared, so it may safely create the
         // next screen.
@@ -72,7 +73,7 @@ public class ShowLogoWin : Window
     //设置窗口显示在最顶层
     public static void SetIndex()
     {
-        if (m_Instance == null) return;
+        if (m_Instance == null || m_Instance.parent == null) return;
         // Moves the window to the last child slot, which FairyGUI draws on top.
         m_Instance.parent.SetChildIndex(m_Instance, m_Instance.parent.numChildren - 1);
     }

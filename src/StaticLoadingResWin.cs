@@ -192,6 +192,7 @@ public class StaticLoadingResWin : Window
             return;
         }
         base.Dispose();
+        ui = null;
         // Stops the per-frame update before the singleton is cleared.
         Timers.inst.Remove(UpdateTimer);
         m_Instance = null;
@@ -227,7 +228,7 @@ public class StaticLoadingResWin : Window
     //设置窗口显示在最顶层
     public static void SetIndex()
     {
-        if (m_Instance == null) return;
+        if (m_Instance == null || m_Instance.parent == null) return;
         m_Instance.parent.SetChildIndex(m_Instance, m_Instance.parent.numChildren - 1);
     }
 }

@@ -57,6 +57,20 @@ public class PrefabTests
         Assert.False(PrefabMgr.loadNumDic.ContainsKey("Prefabs/ball"));
         Assert.False(PrefabMgr.loadNumDic.ContainsKey("Prefabs/box"));
         UnityEngine.Object.Destroy(view.gameObject);
+
+        LoaderBytesVO crate = WindowTests.Loading("crate");
+        PrefabMgr.AddRes("Prefabs/ball");
+        var late = new TestPrefab();
+        late.SetPath("box");
+        late.AddPrefab("ball");
+        late.AddPrefab("crate");
+        late.Show();
+        late.Dispose();
+        crate.ExeComFun();
+        BaseFramework.AppConst.UpdateMode = BaseFramework.AppConst.isWeb = false;
+        Assert.Equal(1, PrefabMgr.loadNumDic["Prefabs/ball"]);
+        Assert.False(PrefabMgr.loadNumDic.ContainsKey("Prefabs/crate"));
+        late.Destroy();
     }
 
     [Fact]
@@ -85,6 +99,11 @@ public class PrefabTests
 
         var holder = new PrefabObject();
         holder.CreatePrefab("holder");
+        holder.SetLocalRotation(0, 45, 0);
+        holder.SetLocalRotationX(30);
+        holder.SetAllScale(2);
+        Assert.Equal(45, holder.transform.localRotation.eulerAngles.y, 2);
+        Assert.Equal(2, holder.transform.localScale.y);
         PrefabMgr.AddChild(new PrefabObject(loaded), holder);
         Assert.Same(loaded, holder.GetChildAt(0));
         holder.Destroy();

@@ -36,6 +36,15 @@ public class WindowTests
         AppConst.UpdateMode = false;
     }
 
+    /// <summary>UpdateMode from the web, with Prefabs/NAME listed and its load under way; ExeComFun ends it.</summary>
+    internal static LoaderBytesVO Loading(string name)
+    {
+        AppConst.UpdateMode = AppConst.isWeb = true;
+        AppConst.isHH = false;
+        typeof(AssetMgr).GetMethod("SetFileMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { "prefabs@" + name + ".unity3d|1" });
+        return new LoaderBytesVO("", "Prefabs/" + name);
+    }
+
     [Fact]
     public void GameWindowCountsWhatItLoadsAndReleasesItOnDispose()
     {
@@ -75,6 +84,19 @@ public class WindowTests
         Assert.Equal(2, calls);
         Assert.Equal(1, UIMgr.PackageDic["UI/MahjongLogin"]);
         Assert.Equal(1, PrefabMgr.loadNumDic["Prefabs/box"]);
+
+        LoaderBytesVO crate = Loading("crate");
+        var late = new TestWin("crate") { isShowLoading = false };
+        late.Show();
+        late.Dispose();
+        crate.ExeComFun();
+        crate = new LoaderBytesVO("", "Prefabs/crate");
+        late.Show();
+        crate.ExeComFun();
+        AppConst.UpdateMode = AppConst.isWeb = false;
+        Assert.Equal(1, PrefabMgr.loadNumDic["Prefabs/crate"]);
+        Assert.True(late.isShow);
+        late.Dispose();
         win.Dispose();
     }
 
