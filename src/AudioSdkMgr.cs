@@ -43,7 +43,10 @@ public class AudioSdkMgr : MonoBehaviour {
 
     static public string GetUserID() {
         int productId = UnityEngine.Random.Range(12345, 22345);
-        return PlayerPrefs.GetString("TMGUserID", productId.ToString());
+        string id = PlayerPrefs.GetString("TMGUserID", productId.ToString());
+        PlayerPrefs.SetString("TMGUserID", id);
+        PlayerPrefs.Save();
+        return id;
     }
 
     static public bool Init(Action<string, string> fun)

@@ -24,6 +24,9 @@ public class MyAudioMgr :MonoBehaviour
 
 	static AudioSource audioSource;
 
+	// Started and not yet stopped or cancelled; a non-looping recording that ran its length still counts.
+	static bool recording;
+
 	void Start()
 	{
 		mgr = this;
@@ -81,6 +84,7 @@ public class MyAudioMgr :MonoBehaviour
 		Debug.Log("开始录制");
 		// Non-looping, at most 30 seconds at 16000 Hz; later audio is not captured.
 		clipRecord = Microphone.Start(null, false, 30, 16000);//设置最多只录30秒，采样率可选16k或8K
+		recording = clipRecord != null;
 	}
     #endregion
  
@@ -89,20 +93,20 @@ public class MyAudioMgr :MonoBehaviour
 	{
 		if (!isInit)
 			return;
-		if (!Microphone.IsRecording(null))
+		if (!recording)
 			return;
+		recording = false;
 
-		// Read before Microphone.End, which resets the position.
-		int position=Microphone.GetPosition(null);//当前停止录制位置
+		// Read before Microphone.End, which resets the position; a recording that ran its length holds the whole clip.
+		int position=Microphone.IsRecording(null) ? Microphone.GetPosition(null) : clipRecord.samples;//当前停止录制位置
 		
 		//获取当前录制数
 		float[] samples = new float[clipRecord.samples * clipRecord.channels];
 		clipRecord.GetData (samples, 0);
 		//定义实际录制数据的长度
 		float[] samples2 = new float[position * clipRecord.channels];
-		// Under 100 samples returns early without calling End or luaFun, so the microphone keeps
-		// recording.
-		if (samples2.Length < 100) return;
+		// Under 100 samples the microphone is stopped and Lua is told it failed.
+		if (samples2.Length < 100) { Microphone.End(null); luaFun("StopRecording", 2 + ""); return; }
 		for (int i = 0; i < samples2.Length; i++)
 		{
 			samples2[i] = samples[i];
@@ -139,6 +143,7 @@ public class MyAudioMgr :MonoBehaviour
 
 		Debug.Log("取消录制");
 		//停止录制
+		recording = false;
 		Microphone.End(null);
 	}
 	#endregion
@@ -174,6 +179,7 @@ public class MyAudioMgr :MonoBehaviour
 		{
 			Debug.LogError(www.error);
 		}
+		www.Dispose();
 	}
 
 	#endregion
@@ -195,6 +201,7 @@ public class MyAudioMgr :MonoBehaviour
 			AudioClip ac = DownloadHandlerAudioClip.GetContent(www_audio);
 			(GameObject.Find("GameManager").GetComponent(typeof(SoundManager)) as SoundManager).Play(ac, Vector3.zero, true);
 		}
+		www_audio.Dispose();
 	}
 
 	private static void OnDownloadCompleted(LoaderBytesVO loader)
@@ -249,7 +256,7 @@ public class MyAudioMgr :MonoBehaviour
     public static byte[] AudioClipToByte(AudioClip clip)
 	{
 		// 获取AudioClip的PCM数据
-		float[] samples = new float[clip.samples];
+		float[] samples = new float[clip.samples * clip.channels];
 		clip.GetData(samples, 0);
 
 		// 转换为16位PCM，并存储为byte数组

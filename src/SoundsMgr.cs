@@ -49,6 +49,7 @@ public class SoundsMgr
         }
         else
         {
+            isSoundsEffect = false;
             Stage.inst.DisableSound();
         }
         #endregion
@@ -104,7 +105,6 @@ public class SoundsMgr
 
         DebugKit.Log(soundsName);
         AudioClip sClip = (UIPackage.GetItemAsset(packName, soundsName) as AudioClip);
-        soundManager.Play(sClip, Vector3.zero, true);
         if (sClip == null)
         {
             DebugKit.Log("找不到：" + soundsName);

@@ -28,11 +28,13 @@ public class AudioTests
         Assert.True(sources[1].isPlaying && sources[1].clip.name == "click");
 
         SoundsMgr.PlayAndStop(false, true);
+        sources[1].Stop();
+        SoundsMgr.Play("click");
         SoundsMgr.PlaySoundName("click", "AllSounds");
-        Assert.False(Stage.inst.gameObject.GetComponent<AudioSource>().isPlaying);
+        Assert.False(Stage.inst.gameObject.GetComponent<AudioSource>().isPlaying || sources[1].isPlaying);
         SoundsMgr.PlayAndStop(true, true);
         SoundsMgr.PlaySoundName("click", "AllSounds");
-        Assert.True(Stage.inst.gameObject.GetComponent<AudioSource>().isPlaying);
+        Assert.True(Stage.inst.gameObject.GetComponent<AudioSource>().isPlaying && !sources[1].isPlaying);
         using (var log = new TestEnv.Log())
         {
             SoundsMgr.PlaySoundName("none", "AllSounds");
@@ -61,6 +63,12 @@ public class AudioTests
         AudioSource effect = sound.gameObject.GetComponentsInChildren<AudioSource>()[1];
         Assert.True(effect.isPlaying);
         Assert.Equal(MyAudioMgr.clipRecord.samples, effect.clip.samples);
+        said = null;
+        MyAudioMgr.StartRecording();
+        TestEnv.Frames(31, 1);
+        MyAudioMgr.StopRecording();
+        Assert.Equal("StopRecording=1", said);
+        Assert.Equal(30 * 16000, MyAudioMgr.clipRecord.samples);
         UnityEngine.Object.Destroy(sound.gameObject);
         TestEnv.Frames(1);
     }
@@ -78,8 +86,8 @@ public class AudioTests
         MyAudioMgr.StartRecording();
         EngineLoop.Step(0.001f);
         MyAudioMgr.StopRecording();
-        Assert.Null(said);
-        Assert.True(Microphone.IsRecording(null));
+        Assert.Equal("StopRecording", said);
+        Assert.False(Microphone.IsRecording(null));
         MyAudioMgr.CancelRecording();
 
         Microphone.devices = new string[0];
@@ -89,7 +97,7 @@ public class AudioTests
 
         AudioClip clip = AudioClip.Create("tone", 4, 2, 8000, false);
         clip.SetData(new[] { 0.5f, -0.5f, 1f, -1f, 0.25f, 0f, 0.1f, -0.1f }, 0);
-        Assert.Equal(new byte[] { 0xFF, 0x3F, 0x01, 0xC0, 0xFF, 0x7F, 0x01, 0x80 }, MyAudioMgr.AudioClipToByte(clip));
+        Assert.Equal(new byte[] { 0xFF, 0x3F, 0x01, 0xC0, 0xFF, 0x7F, 0x01, 0x80, 0xFF, 0x1F, 0, 0, 0xCC, 0x0C, 0x34, 0xF3 }, MyAudioMgr.AudioClipToByte(clip));
         Assert.Equal(BitConverter.GetBytes((short)3276), MyAudioMgr.ConvertAudioClipToPCM16(clip).Skip(12).Take(2).ToArray());
     }
 
@@ -98,6 +106,7 @@ public class AudioTests
     {
         TestEnv.Reset();
         Assert.False(AudioSdkMgr.Init((a, b) => { }));
+        Assert.Equal(AudioSdkMgr.GetUserID(), AudioSdkMgr.GetUserID());
     }
 
     [Fact]
