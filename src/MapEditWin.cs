@@ -3,6 +3,7 @@ using FairyGUI;
 using DG.Tweening;
 using System.Collections.Generic;
 using System;
+using System.Linq;
 using Newtonsoft.Json;
 
 [System.Serializable]
@@ -603,9 +604,12 @@ public class MapEditWin : Window
             num++;
         }
         comboBox.selectedIndex = 0;
-        // No tile is chosen until one is clicked in the new palette.
-        cSelectTitle = null;
-        showList.selectedIndex = -1;
+        // A tile chosen on another map's palette is dropped when this package has none of that name.
+        if (!dic.Values.Any(l => l.Contains(cSelectTitle)))
+        {
+            cSelectTitle = null;
+            showList.selectedIndex = -1;
+        }
         showList.onClickItem.Clear();
         showList.onClickItem.Add(() =>
         {
